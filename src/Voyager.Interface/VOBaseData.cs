@@ -1,0 +1,551 @@
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+namespace Voyager
+{
+    [System.Serializable]
+    public class VODataBase : VOBaseData, IDataBase, IDataSet, IDataTable, IVariable
+    {
+        [Tooltip("Default DataSet index")]
+        [SerializeField] private ServerBlock defaultDataSet;
+        [Tooltip("List of Data Sets")]
+        [SerializeField] private List<DataSet> set;
+        public int DefaultDataSet
+        {
+            get
+            {
+                string val = defaultDataSet.GetParameter();
+                if (string.IsNullOrEmpty(val))
+                    val = "0";
+                int parsedVal;
+                if (int.TryParse(val, out parsedVal) == true)
+                    return parsedVal;
+                else
+                {
+                    if (debugToConsole == true)
+                        DebugActionObject("INVALID: Default Set value is not a number (" + val + "). Will be treated as 0");
+                    return 0;
+                }
+            }
+        }
+        public List<DataSet> Set { get { return set; } }
+        public int SetCount { get { return set.Count; } }
+        private int lastTable = 0;
+        private int currentSet = -1;
+        private int currentTable = -1;
+
+        #region MOActionObject
+        protected sealed override void BaseDataAwake()
+        {
+            for (int i = 0; i < set.Count; i++)
+                set[i].Awake(container);
+            defaultDataSet.Awake(container);
+        }
+        protected sealed override void BaseDataStart()
+        {
+            defaultDataSet.Start();
+            for (int i = 0; i < set.Count; i++)
+                set[i].Start();
+        }
+        protected sealed override bool BaseDataActivate(ActionBlock p_action)
+        {
+            if (p_action.ParmProfile.CheckParameter(new string[] { "clear" }))
+            {
+                Clear();
+                return true;
+            }
+            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratesetlist" }))
+                return IterateSetList(p_action);
+            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratenextset" }))
+                return IterateNextSet(p_action);
+            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratetablelist" }))
+                return IterateTableList(p_action);
+            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratenexttable" }))
+                return IterateNextTable(p_action);
+            if (RelayToDataSet(p_action) == true)
+                return true;
+            #region Paste
+            if (p_action.ParmProfile.CheckParameter(new string[] { "pastedataset" }))
+                return PasteDataSet(p_action);
+            if (p_action.ParmProfile.CheckParameter(new string[] { "pastedatabase" }))
+                return PasteDatabase(p_action);
+            if (p_action.ParmProfile.CheckParameter(new string[] { "pasterowsequence" }))
+                return PasteRowSequence(p_action);
+            #endregion
+            if (debugToConsole == true)
+                DebugActionObject("INVALID: Action Target Parameter", p_action);
+            return false;
+        }
+        protected sealed override bool BaseDataRelayAction(ActionBlock p_action) { return RelayToDataSet(p_action); }
+        protected sealed override bool BaseDataSetParameter(ActionBlock p_action) { return RelayToDataSet(p_action); }
+        protected sealed override bool BaseDataAddElement(ActionBlock p_action)
+        {
+            if (p_action.ParmProfile.CheckParameter(new string[] { "table" }))
+                return RelayToDataSet(p_action);
+            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.noindex))
+                return AddDataSet(p_action);
+            if (debugToConsole == true)
+                DebugActionObject("INVALID: Action Target Parameter", p_action);
+            return false;
+        }
+        protected sealed override bool BaseDataRemoveElement(ActionBlock p_action)
+        {
+            if (p_action.ParmProfile.CheckParameter(new string[] { "table" }))
+                return RelayToDataSet(p_action);
+            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }))
+                return DeleteDataSet(p_action);
+            if (debugToConsole == true)
+                DebugActionObject("INVALID: Action Target Parameter", p_action);
+            return false;
+        }
+        private bool RelayToDataSet(ActionBlock p_action)
+        {
+            string cPar;
+            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.number, out cPar) == true)
+            {
+                int intPar = 0;
+                if (DataUtilities.ValidateIndex(cPar, set.Count, out intPar) == true)
+                    return set[intPar].ExecuteAction(p_action, password);
+            }
+            else if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.text, out cPar) == true)
+            {
+                int setIndex = GetDataSetIndex(cPar);
+                if (setIndex != -1)
+                    return set[setIndex].ExecuteAction(p_action, password);
+            }
+            else if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.noindex) == true)
+            {
+                bool resultOk = true;
+                for (int i = 0; i < set.Count; i++)
+                {
+                    if (set[i].ExecuteAction(p_action, password) == false)
+                        resultOk = false;
+                }
+                return resultOk;
+            }
+            return false;
+        }
+        #endregion
+        #region IDataBase
+        public void Clear() { set.Clear(); }
+        #region IDataSet
+        private bool DeleteDataSet(ActionBlock p_action)
+        {
+            return DeleteDataSet(p_action.GetParameter(), p_action.ParmProfile.CheckParameter(new string[] { "contain" }));
+        }
+        private bool DeleteDataSet(string p_name, bool p_contain)
+        {
+            if (string.IsNullOrEmpty(p_name) == true)
+                return false;
+            int setIdx;
+            if (p_contain == true)
+            {
+                while ((setIdx = GetDataSetIndex(p_name, p_contain)) != -1)
+                    DeleteDataSet(setIdx);
+            }
+            else
+            {
+                setIdx = GetDataSetIndex(p_name, false);
+                return DeleteDataSet(setIdx);
+            }
+            return true;
+        }
+        private bool DeleteDataSet(int p_index)
+        {
+            if (DataUtilities.ValidateIndex(set, p_index, debugToConsole) == false)
+                return false;
+            set.RemoveAt(p_index);
+            return true;
+        }
+        private bool IterateSetList(ActionBlock p_action)
+        {
+            currentSet = -1;
+            return IterateNextSet(p_action);
+        }
+        private bool IterateNextSet(ActionBlock p_action)
+        {
+            currentSet++;
+            if (currentSet == set.Count)
+                return FinishIteration("iteratesetlist", true);
+
+            ActionBlock iteAction;
+            if (GetIterationActionBlock(p_action, out iteAction))
+            {
+                container.rootMOActionObject.SetVariable("currentset", currentSet.ToString());
+                iteAction.Activate();
+            }
+            return true;
+        }
+        private bool IterateTableList(ActionBlock p_action)
+        {
+            if (currentTable != -1)
+            {
+                if (debugToConsole == true)
+                    DebugActionObject("INVALID: The Dataset is iterating Datatables!" + p_action.DebugActionBlock);
+                return false;
+            }
+            int setIndex = -1;
+            string val;
+            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.number, out val) == true)
+                DataUtilities.ValidateIndex(set, val, out setIndex, debugToConsole);
+            else if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.text, out val) == true)
+            {
+                setIndex = GetDataSetIndex(val);
+            }
+            else
+            {
+                FinishIteration("iteratetablelist", false);
+            }
+            //Reset current iteration table
+            currentTable = -1;
+            if (DataUtilities.ValidateIndex(set, setIndex) == true)
+            {
+                lastTable = set[setIndex].Table.Count;
+                if (debugToConsole == true)
+                    DebugActionObject("Iterate " + lastTable.ToString() + " Tables on Set[" + setIndex.ToString() + "]");
+                return IterateNextTable(p_action);
+            }
+            return false;
+        }
+        private bool IterateNextTable(ActionBlock p_action)
+        {
+            currentTable++;
+            if (currentTable == lastTable)
+            {
+                currentTable = -1;
+                return FinishIteration("iteratetablelist", true);
+            }
+
+            ActionBlock iteAction;
+            if (GetIterationActionBlock(p_action, out iteAction))
+            {
+
+                container.rootMOActionObject.SetVariable("currenttable", currentTable.ToString());
+                iteAction.Activate();
+                return true;
+            }
+            else DebugActionObject("INVALID: Iteration ActionBlock is null");
+            return false;
+        }
+        private bool GetIterationActionBlock(ActionBlock p_action, out ActionBlock p_iteAction)
+        {
+            p_iteAction = null;
+            if (p_action.Source.ParmProfile.CheckParameter(new string[] { "node" }, IndexType.number) == true)
+            {
+                p_iteAction = ActionBlock.CreateActionBlock("Iteration Action", ActionOperation.Activate, p_action.Source, null, container);
+                return true;
+            }
+            return false;
+        }
+        private bool FinishIteration(string p_eventAction, bool p_result)
+        {
+            eventData = new VOEventData("", "", "");
+            eventData.eventAction = p_eventAction;
+            eventData.eventParameter = (p_result == true ? "success" : "fail");
+            eventData.eventObs = string.Empty;
+            BaseEvent.ExecuteEvent(eventData);
+            return true;
+        }
+        public bool AddDataSet(ActionBlock p_action)
+        {
+            string val = p_action.GetParameter();
+            bool overwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
+            int index = GetDataSetIndex(val);
+            if ((index != -1) && (overwrite == true))
+                set.RemoveAt(index);
+            if ((index == -1) || (overwrite == true))
+                AddDataSet((DataSet)null).SetBaseName(val);
+            return true;
+        }
+        public DataSet AddDataSet(DataSet p_set = null)
+        {
+            if (p_set == null)
+                p_set = new DataSet();
+            set.Add(p_set);
+            p_set.Awake(container);
+            p_set.Start();
+            return p_set;
+        }
+        #region PasteData
+        private bool PasteRowSequence(ActionBlock p_action)
+        {
+            bool overwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
+            bool escapeDA = p_action.ParmProfile.CheckParameter(new string[] { "escape&&" });
+            string mask;
+            p_action.ParmProfile.CheckParameter(new string[] { "mask" }, IndexType.text, out mask);
+            string keyword;
+            p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.text, out keyword);
+            string tableKeyword;
+            p_action.ParmProfile.CheckParameter(new string[] { "table" }, IndexType.text, out tableKeyword);
+            string val = p_action.GetParameter();
+            return PasteRowSequence(val, keyword, tableKeyword, overwrite, mask, escapeDA);
+        }
+        public bool PasteRowSequence(string p_rowSequence, string p_setName, string p_tableName, bool p_overwrite = false, string p_mask = "", bool p_escapeDA = false)
+        {
+            List<string> rSplit = DataUtilities.Split(p_rowSequence, p_escapeDA);
+            //appID;usrID;chaID;invID;infID;infVal
+            if (rSplit.Count % 6 != 0)
+            {
+                DebugActionObject("INVALID: Number of elements in sequence (" + p_rowSequence + ") must be multiple of 6");
+                return false;
+            }
+            for (int i = 0; i < rSplit.Count; i += 6)
+            {
+                StringBuilder rowSequence = new StringBuilder();
+                rowSequence.Append(rSplit[i])
+                    .Append(";")
+                    .Append(rSplit[i + 1])
+                    .Append(";")
+                    .Append(rSplit[i + 2])
+                    .Append(";")
+                    .Append(rSplit[i + 3])
+                    .Append(";")
+                    .Append(rSplit[i + 4])
+                    .Append(";")
+                    .Append(rSplit[i + 5]);
+                //SET
+                string setName = string.Empty;
+                if (string.Equals(p_setName, "appID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    setName = rSplit[i];
+                else if (string.Equals(p_setName, "usrID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    setName = rSplit[i + 1];
+                else if (string.Equals(p_setName, "chaID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    setName = rSplit[i + 2];
+                else if (string.Equals(p_setName, "invID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    setName = rSplit[i + 3];
+                else if (string.Equals(p_setName, "infID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    setName = rSplit[i + 4];
+                else if (string.Equals(p_setName, "infVal", System.StringComparison.OrdinalIgnoreCase) == true)
+                    setName = rSplit[i + 5];
+                else
+                    setName = p_setName;
+                //Create if do not exist
+                int setIndex = GetDataSetIndex(setName);
+                if (setIndex == -1)
+                {
+                    AddDataSet((DataSet)null).SetBaseName(setName);
+                    setIndex = set.Count - 1;
+                }
+                //TABLE
+                string tableName = string.Empty;
+                if (string.Equals(p_tableName, "appID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    tableName = rSplit[i];
+                else if (string.Equals(p_tableName, "usrID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    tableName = rSplit[i + 1];
+                else if (string.Equals(p_tableName, "chaID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    tableName = rSplit[i + 2];
+                else if (string.Equals(p_tableName, "invID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    tableName = rSplit[i + 3];
+                else if (string.Equals(p_tableName, "infID", System.StringComparison.OrdinalIgnoreCase) == true)
+                    tableName = rSplit[i + 4];
+                else if (string.Equals(p_tableName, "infVal", System.StringComparison.OrdinalIgnoreCase) == true)
+                    tableName = rSplit[i + 5];
+                else
+                    tableName = p_tableName;
+                //Create if do not exist
+                int tableIdx = set[setIndex].GetDataTableIndex(tableName);
+                if (tableIdx == -1)
+                {
+                    set[setIndex].AddDataTable(null).SetBaseName(tableName);
+                    tableIdx = set[setIndex].TableCount - 1;
+                }
+                //Insert
+                set[setIndex].Table[tableIdx].PasteRow(rowSequence.ToString(), p_overwrite, p_mask); ;
+            }
+            return true;
+        }
+        private bool PasteDatabase(ActionBlock p_action)
+        {
+            bool bOverwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
+            string parm;
+            p_action.ParmProfile.CheckParameter(new string[] { "mask" }, IndexType.text, out parm);
+            VODataBase db;
+            if (p_action.Source.GetDataBase(out db)) return PasteAllDataSets(db, bOverwrite, parm);
+            return false;
+        }
+        public bool PasteDataSet(ActionBlock p_action)
+        {
+            DataSet set = p_action.Source.GetDataSet(p_action.Source.ParmProfile);
+            bool bOverwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
+            string parm;
+            p_action.ParmProfile.CheckParameter(new string[] { "mask" }, IndexType.text, out parm);
+            return (PasteDataSet(set, bOverwrite, parm) != null);
+        }
+        public DataSet PasteDataSet(DataSet p_data, bool p_overwrite = false, string p_mask = "")
+        {
+            DataSet newSet = new DataSet();
+            if (p_data != null && newSet.SetFromJson(p_data.ToJson()) == true)
+            {
+                int setIndex = GetDataSetIndex(newSet.BaseName);
+                if (setIndex == -1)
+                    AddDataSet(newSet);
+                else set[setIndex].PasteAllDataTables(p_data, p_overwrite, p_mask);
+                return newSet;
+            }
+            return null;
+        }
+        public bool PasteAllDataSets(VODataBase p_data, bool p_overwrite = false, string p_mask = "")
+        {
+            if (p_data == null) return false;
+            return PasteAllDataSets(p_data.set, p_overwrite, p_mask);
+        }
+        public bool PasteAllDataSets(List<DataSet> p_setList, bool p_overwrite = false, string p_mask = "")
+        {
+            if (p_setList == null) return false;
+            bool result = false;
+            for (int i = 0; i < p_setList.Count; i++)
+            {
+                if (PasteDataSet(p_setList[i], p_overwrite, p_mask) != null)
+                    result = true;
+            }
+            if (result == false)
+                DebugActionObject("No Sets were copied.");
+            return result;
+        }
+        #endregion PasteData
+        protected sealed override string BaseDataGetParameter(ParameterProfile p_profile = null, string p_password = null)
+        {
+            if (p_profile == null) return null;
+            if (p_profile.CheckParameter(new string[] { "iterationprogress" }))
+                return (((float)currentSet) / ((float)SetCount)).ToString();
+            if (p_profile.CheckParameter(new string[] { "tostring" }))
+                return GetDatabaseString(p_profile);
+            if (p_profile.CheckParameter(new string[] { "set" }, IndexType.noindex))
+            {
+                if (p_profile.CheckParameter(new string[] { "count" }))
+                    return set.Count.ToString();
+            }
+            else if ((p_profile.CheckParameter(new string[] { "set" }, IndexType.number)) ||
+                (p_profile.CheckParameter(new string[] { "set" }, IndexType.text)))
+            {
+                int setIndex;
+                if (GetDataSetIndex(p_profile, out setIndex) == true)
+                {
+                    if (p_profile.CheckParameter(new string[] { "datasetindex" }))
+                        return setIndex.ToString();
+                    else return set[setIndex].GetParameter(p_profile);
+                }
+                else if (p_profile.CheckParameter(new string[] { "basename" }))
+                    return BaseName;
+            }
+            return "keynotfound";
+        }
+        public bool GetDataBase(out VODataBase p_database)
+        {
+            p_database = this;
+            return true;
+        }
+        public DataSet GetDataSet(ParameterProfile p_profile = null, string p_password = null)
+        {
+            int setIndex;
+            if (p_profile != null && GetDataSetIndex(p_profile, out setIndex) == true)
+            {
+                return GetDataSet(setIndex);
+            }
+            return null;
+        }
+        public DataSet GetDataSet(int p_index)
+        {
+            if (DataUtilities.ValidateIndex(set, p_index) == true)
+                return set[p_index];
+            return null;
+        }
+        public DataTable GetDataTable(ParameterProfile p_profile = null, string p_password = null)
+        {
+            int setIndex;
+            if (p_profile != null && GetDataSetIndex(p_profile, out setIndex) == true)
+            {
+                IDataSet idSet = set[setIndex];
+                if (idSet != null)
+                    return idSet.GetDataTable(p_profile);
+            }
+            return null;
+        }
+        public bool GetRow(ParameterProfile p_profile, out DataTable.RowFields p_row)
+        {
+            p_row = new DataTable.RowFields();
+            if (p_profile == null)
+                return false;
+            int setIndex;
+            if (p_profile.CheckParameter(new string[] { "set" }) &&
+                GetDataSetIndex(p_profile, out setIndex) == true)
+            {
+                return set[setIndex].GetRow(p_profile, out p_row);
+            }
+            //Iterate DataSets
+            for (int i = 0; i < SetCount; i++)
+            {
+                if (set[i].GetRow(p_profile, out p_row) == true)
+                    return true;
+            }
+            return false;
+        }
+        #endregion IDataBase
+        public bool GetDataSetIndex(ParameterProfile p_profile, out int p_index)
+        {
+            p_index = -1;
+            if (p_profile != null)
+            {
+                string cVal;
+                if (p_profile.CheckParameter(new string[] { "set" }, IndexType.text, out cVal) == true)
+                {
+                    if (string.Equals(cVal, "default", System.StringComparison.OrdinalIgnoreCase) == true)
+                        p_index = DefaultDataSet;
+                    else
+                        p_index = GetDataSetIndex(cVal, p_profile.CheckParameter(new string[] { "contain" }));
+                }
+                else if (p_profile.CheckParameter(new string[] { "set" }, IndexType.number, out cVal) == true)
+                    p_index = int.Parse(cVal);
+            }
+            if (p_index != -1 && set.Count > 0 && set.Count > p_index)
+                return true;
+            return false;
+        }
+        public int GetDataSetIndex(string p_name, bool p_contain = false)
+        {
+            int index;
+            DataUtilities.GetTableIndex(set, p_name, p_contain, out index);
+            return index;
+        }
+        public string GetDatabaseString(ParameterProfile p_profile)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (set.Count == 0)
+                return "keynotfound";
+            if ((p_profile.CheckParameter(new string[] { "set" }, IndexType.number)) ||
+                    (p_profile.CheckParameter(new string[] { "set" }, IndexType.text)))
+            {
+                int setIndex;
+                if (GetDataSetIndex(p_profile, out setIndex) == true)
+                {
+                    if (p_profile.CheckParameter(new string[] { "datasetindex" }))
+                        return setIndex.ToString();
+                    else return set[setIndex].GetParameter(p_profile);
+                }
+                else if (p_profile.CheckParameter(new string[] { "basename" }))
+                    return BaseName;
+            }
+            else if (p_profile.CheckParameter(new string[] { "set" }, IndexType.noindex))
+            {
+                int i2 = 0;
+                for (int i = 0; i < set.Count; i++)
+                {
+                    if (set[i].GetParameter(p_profile) != "keynotfound")
+                    {
+                        if (i2 > 0)
+                            sb.Append(";");
+                        sb.Append(set[i].GetParameter(p_profile));
+                        i2++;
+                    }
+                }
+            }
+            if (!string.IsNullOrEmpty(sb.ToString()))
+                return sb.ToString();
+            return "keynotfound";
+        }
+        #endregion
+    }
+}

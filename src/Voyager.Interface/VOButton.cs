@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Voyager
+{
+    public class VOButton : VOBaseInteractable
+    {
+        private Button button;
+        private RectTransform rectTrsf;
+        #region MOActionObject
+        protected sealed override void BaseInteractableAwake()
+        {
+            button = GetComponent<Button>();
+            rectTrsf = GetComponent<RectTransform>();
+        }
+        protected sealed override void BaseInteractableStart() { OnComponentStateUpdate(componentState); }
+        private bool OnComponentStateUpdate(ObjectState p_newState)
+        {
+            button.enabled = (p_newState == ObjectState.Enabled);
+            return true;
+        }
+        protected sealed override bool BaseInteractableSetParameter(ActionBlock p_action)
+        {
+            bool bParm;
+            if (button != null &&
+                p_action.ParmProfile.CheckParameter(new string[] { "interactable" }) == true &&
+                bool.TryParse(p_action.GetParameter(), out bParm) == true)
+            {
+                button.interactable = bParm;
+                return true;
+            }
+            DebugActionObject("INVALID: Action Parameters");
+            return false;
+        }
+        #endregion
+    }
+}
