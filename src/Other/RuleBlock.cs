@@ -124,7 +124,7 @@ namespace Voyager {
 		public bool EvaluateRuleBlock() {
 			for (int i = 0; i < condition.Length; i++) {
 				bool result = condition[i].EvaluateCondition();
-				if (condition[i].State == ConditionBlock.ConditionState.Mandatory && result == false) {
+				if (condition[i].State == ObjectState.Enabled && result == false) {
 					if (debugToConsole) {
 						DebugActionObject("Condition (" + condition[i].BaseName + ") rejected");
 					}

@@ -349,7 +349,7 @@ namespace Voyager
                 int tableIdx = set[setIndex].GetDataTableIndex(tableName);
                 if (tableIdx == -1)
                 {
-                    set[setIndex].AddDataTable(null).SetBaseName(tableName);
+                    set[setIndex].AddDataTable(p_table: null).SetBaseName(tableName);
                     tableIdx = set[setIndex].TableCount - 1;
                 }
                 //Insert

@@ -613,7 +613,7 @@ namespace Voyager {
 			return false;
 		}
 
-		public bool SetField(int p_row, Fields p_field, string p_value, bool p_overwrite) {
+		public bool SetField(int p_row, Fields p_field, string p_value, bool p_overwrite = false) {
 			RowFields d = new RowFields {
 				appID = AppID(p_row),
 				usrID = UsrID(p_row),

@@ -97,7 +97,7 @@ namespace Voyager
             // Check if action has parameter
             // to modify seek duration value
             // of transition this RectController object
-            if (p_action.ParmProfile.CheckParameter("duration", out string l_paramValue, IndexType.number))
+            if (p_action.ParmProfile.CheckParameter("duration", IndexType.number, out string l_paramValue))
             {
                 duration = DataUtilities.ToSingle(l_paramValue);
             }
@@ -196,7 +196,7 @@ namespace Voyager
 
             if (delta)
             {
-                float sensitivity = p_action.ParmProfile.CheckParameter("sensitivity", out string sensitivityValue, IndexType.number) ?
+                float sensitivity = p_action.ParmProfile.CheckParameter("sensitivity", IndexType.number, out string sensitivityValue) ?
                     float.Parse(sensitivityValue) : 1f;
 
                 targetPos = new Vector2(rect.anchoredPosition.x + (l_pos.x * sensitivity), rect.anchoredPosition.y + (l_pos.y * sensitivity));
@@ -444,7 +444,7 @@ namespace Voyager
             // Check if action has parameter
             // to modify seek duration value
             // of transition this RectController object
-            if (p_action.ParmProfile.CheckParameter("duration", out string l_paramValue, IndexType.number))
+            if (p_action.ParmProfile.CheckParameter("duration", IndexType.number, out string l_paramValue))
             {
                 duration = DataUtilities.ToSingle(l_paramValue);
             }
@@ -458,7 +458,7 @@ namespace Voyager
 
             // Check if action has parameter
             // to modify value to offset grid
-            p_action.ParmProfile.CheckParameter("offset", out string l_offset, IndexType.text);
+            p_action.ParmProfile.CheckParameter("offset", IndexType.text, out string l_offset);
 
             // Check if this object will be moved some amount based on current position
             bool labelDelta = p_action.ParmProfile.CheckParameter("griddelta");

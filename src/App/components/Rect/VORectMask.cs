@@ -38,7 +38,7 @@ namespace Voyager
             // Check if action has parameter
             // naming the side of the mask
             // padding to modify
-            if (p_action.ParmProfile.CheckParameter("padding", out string padding, IndexType.text))
+            if (p_action.ParmProfile.CheckParameter("padding", IndexType.text, out string padding))
             {
                 if (string.Equals(padding, "left", StringComparison.OrdinalIgnoreCase))
                 {

@@ -154,7 +154,7 @@ namespace Voyager
         //Generate the object absolute path
         void UpdateAbsolutPath()
         {
-            absolutPath = BaseAction.GetAbsolutPath(gameObject);
+            absolutPath = BaseAction.GetAbsolutPath(gameObject, "/");
         }
 
         #endregion

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Voyager.Data;
-using Voyager.Services;
 
 namespace Voyager
 {

@@ -223,7 +223,7 @@ namespace Voyager
             return ActionObjectSetState(p_action);
         }
 
-        public bool Activate(ActionBlock p_action)
+        public bool Activate(ActionBlock p_action = null)
         { return ActionObjectActivate(p_action); }
 
         public bool Deactivate(ActionBlock p_action)

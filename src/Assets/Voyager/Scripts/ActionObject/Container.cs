@@ -12,7 +12,7 @@ namespace Voyager
     {
         public MOActionObject rootMOActionObject;
         public ActionObject upperActionObject;
-        public Container(MOActionObject p_root, ActionObject p_upper)
+        public Container(MOActionObject p_root, ActionObject p_upper = null)
         {
             rootMOActionObject = p_root;
             upperActionObject = p_upper;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using Voyager.Configuration;
 
 namespace Voyager
 {
@@ -11,6 +10,7 @@ namespace Voyager
 
 	#region INTERFACES
 
+	public interface IEventSender { }
 	public interface IActionBlock
     {
 		ActionBlock GetActionBlock(ParameterProfile p_profile = null, string p_password = null);

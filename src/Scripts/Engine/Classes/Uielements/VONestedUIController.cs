@@ -251,7 +251,7 @@ namespace Voyager
                     VONUIC = child.GetComponent<VONestedUIController>();
                     if (VONUIC != null)
                     {
-                        if (VONUIC.componentState == ObjectState.active)
+                        if (VONUIC.componentState == ObjectState.Enabled)
                         {
                             VONUIC.nextSiblingControl = null;
                             if (prevControl != null) prevControl.nextSiblingControl = VONUIC;
@@ -379,7 +379,7 @@ namespace Voyager
         }
         public void SetChildrenVisibility(bool p_state)
         {
-            ObjectState newState = (p_state) ? ObjectState.active : ObjectState.inactive;
+            ObjectState newState = (p_state) ? ObjectState.Enabled : ObjectState.Disabled;
             for (int index = 0; index < nestedChild.Count; index++)
             {
                 if (nestedChild[index].go != header) // Prevents SetAsFirstSibling from also pushing the header down

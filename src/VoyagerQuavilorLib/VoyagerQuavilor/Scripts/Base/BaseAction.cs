@@ -544,7 +544,7 @@ namespace Voyager
             else return false;
         }
 
-        public static bool StringToVector2(string p_sequence, out Vector2 p_vector2)
+        public static bool StringToVector2(this string p_sequence, out Vector2 p_vector2)
         {
             p_vector2 = Vector2.zero;
 
@@ -663,7 +663,7 @@ namespace Voyager
             
         }
 
-        public static bool ValidateIndex<T>(List<T> p_list, int p_index, bool p_debug = false)
+        public static bool ValidateIndex<T>(this List<T> p_list, int p_index, bool p_debug = false)
         {
             if (p_list.Count > 0 && p_index >= 0 && p_index < p_list.Count)
                 return true;
@@ -731,7 +731,7 @@ namespace Voyager
                 }
         }
 
-        public static bool EnumParameter<T>(string p_parm, out T p_enum)
+        public static bool EnumParameter<T>(this string p_parm, out T p_enum)
         {
             try
             {
@@ -749,7 +749,7 @@ namespace Voyager
         // returns the index list<ActionObject> p_list according to the string name of an Object
         // both the exact match of ActionServer.BaseName and the partial match are allowed (p_contain)
         // If BaseName identifier is ambiguous, returns the lowest index matching p_list. This method can fit for most ActionObjects, jet...
-        public static bool GetTableIndex<T>(List<T> p_list, string p_search, bool p_contain, out int p_index, bool p_debug = false)
+        public static bool GetTableIndex<T>(this List<T> p_list, string p_search, bool p_contain, out int p_index, bool p_debug = false)
         {
             p_index = -1;
 

@@ -77,7 +77,7 @@ namespace Voyager
                     fieldIndexStr = p_parameters.Substring(fieldIdx + 1, (indexIdx - fieldIdx - 1));
                     // database or packageName
                     float numIdx;
-                    fieldType = Single.TryParse(fieldIndexStr, out numIdx) && numIdx >= 0 ? IndexType.num : IndexType.text;
+                    fieldType = Single.TryParse(fieldIndexStr, out numIdx) && numIdx >= 0 ? IndexType.number : IndexType.text;
                 }
 
                 profileList.Add(new FieldAndIndex(fieldName, fieldIndexStr, fieldType));
@@ -111,6 +111,22 @@ namespace Voyager
             string _dummy;
             this.CheckParameter(p_name, IndexType.text, out _dummy);
             return (_dummy == null) ? false : true;
+        }
+        public bool CheckParameter(string[] p_names)
+        {
+            return p_names.Any(name => CheckParameter(name));
+        }
+        public bool CheckParameter(string[] p_names, IndexType p_type)
+        {
+            return p_names.Any(name => CheckParameter(name, p_type));
+        }
+        public bool CheckParameter(string[] p_names, IndexType p_type, out string p_fieldIdx)
+        {
+            p_fieldIdx = null;
+            foreach (string name in p_names)
+                if (CheckParameter(name, p_type, out p_fieldIdx))
+                    return true;
+            return false;
         }
         public bool CheckParameter(string p_name, IndexType p_type)
         {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Ur = DataUtilities;
+using Ur = Voyager.DataUtilities;
 
 namespace Voyager
 {
@@ -93,7 +93,7 @@ namespace Voyager
             for (int i = 0; i < node.Count; i++) {
                 ActionList t_node = node[i];
 
-                if (t_node.BaseName.Contains(p_name, System.StringComparison.OrdinalIgnoreCase) && t_node.State == ActionList.BehaviorState.Ready) {
+                if (t_node.BaseName.Contains(p_name, System.StringComparison.OrdinalIgnoreCase) && t_node.State == ObjectState.Enabled) {
                     ActivateNode(i);
                 }
             }

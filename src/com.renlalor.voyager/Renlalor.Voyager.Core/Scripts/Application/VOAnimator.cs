@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Playables;
 namespace Voyager
 {
 	// Manipulates various parameters of the UNITY Animator

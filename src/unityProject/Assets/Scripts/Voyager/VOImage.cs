@@ -446,7 +446,7 @@ namespace Voyager
         {
             Texture2D l_img = imageComp.sprite.texture;
 
-            return SerializeTexture(p_action.GetParameter(), l_img, debugToConsole);
+            return BaseAction.SerializeTexture(p_action.GetParameter(), l_img, debugToConsole);
         }
     }
 }

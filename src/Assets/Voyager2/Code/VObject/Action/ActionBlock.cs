@@ -86,7 +86,7 @@ namespace Voyager
         {
             lastActivationEvent.eventAction = "Activate";
 
-            if (operation == ActionOperation.NOOP)
+            if (operation == ActionOperation.None)
             {
                 return false;
             }
