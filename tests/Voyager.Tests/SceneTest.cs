@@ -71,12 +71,31 @@ namespace Voyager.Tests
             return node;
         }
 
+        // A UI Text with its VOText, as a scene holds one.
+        protected static UnityEngine.UI.Text TextObject(string name, GameObject parent = null, string voText = null)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            if (parent != null) go.transform.SetParent(parent.transform, false);
+            var text = go.AddComponent<UnityEngine.UI.Text>();
+            Add<VOText>(go, voText);
+            return text;
+        }
+
+        protected static string Ref(UnityEngine.Object o) => "{\"instanceID\":" + o.GetInstanceID() + "}";
+
         // Reads a value the way a Source server reads it.
         protected static string Get(ObjectType type, string path, string parameter)
         {
             var server = ServerBlock.Create(type, path, parameter);
             server.Awake(new Container(null));
             return server.GetParameter();
+        }
+
+        protected static GameObject GetObject(ObjectType type, string path, string parameter)
+        {
+            var server = ServerBlock.Create(type, path, parameter);
+            server.Awake(new Container(null));
+            return server.GetGameObject();
         }
     }
 }

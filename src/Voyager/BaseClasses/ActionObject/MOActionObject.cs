@@ -807,7 +807,7 @@ namespace Voyager
             string replacement = GetVariable(p_variable);
             if (string.IsNullOrEmpty(replacement))
             {
-                return Regex.Replace(p_source, p_variable, "null", RegexOptions.IgnoreCase);
+                return Regex.Replace(p_source, p_fullTag, "null", RegexOptions.IgnoreCase);
             }
 
             return Regex.Replace(p_source, p_fullTag, replacement, RegexOptions.IgnoreCase);

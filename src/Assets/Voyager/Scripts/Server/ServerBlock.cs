@@ -52,7 +52,7 @@ namespace Voyager
 
         #region Properties
 
-        public string Password { get; }
+        public string Password { get { return password; } }
         public ObjectType ServerType
         {
             get { return type; }

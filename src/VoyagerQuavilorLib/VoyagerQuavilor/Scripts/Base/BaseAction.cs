@@ -619,7 +619,7 @@ namespace Voyager
             p_parameter = p_parameter.Replace(" / ", "/");
             p_parameter = p_parameter.Replace("\\n", "\n");
 
-            return System.Text.RegularExpressions.Regex.Replace(p_parameter, @"[\p{Cc}\p{Cf}\p{Mn}\p{Me}\p{Zl}\p{Zp}]", "").Trim();
+            return System.Text.RegularExpressions.Regex.Replace(p_parameter, @"[\p{Cc}\p{Cf}\p{Mn}\p{Me}\p{Zl}\p{Zp}-[\n]]", "").Trim();
             
         }
        

@@ -124,6 +124,7 @@ namespace Voyager
             else if (operation == ActionOperation.RelayAction)
             {
                 ActionBlock sourceActionBlock = source.GetActionBlock(null);
+                target.UpdateServer(container);
 
                 if (target.RelayAction(sourceActionBlock))
                 {
@@ -139,6 +140,8 @@ namespace Voyager
             }
             else if (operation == ActionOperation.Toggle)
             {
+                target.UpdateServer(container);
+                source.UpdateServer(container);
                 retVal = target.ToggleServer() && source.ToggleServer();
             }
             else if (operation == ActionOperation.RemoveElement && target.ServerType == ObjectType.GameObject)
