@@ -209,7 +209,7 @@ namespace Voyager {
 		}
 
 		public int CheckKey(string p_key, string p_mask = "") {
-			List<string> key = DataUtilities.Split(p_key, false);
+			List<string> key = DataUtilities.Split(p_key ?? string.Empty, false);
 
 			if (key.Count < 5) {
 				return -1;

@@ -76,7 +76,10 @@ namespace Voyager
       {
         // traverse into V+ blocks...
         for( int i=0; i<value.Count; i++ )
+        {
+          value[i].UpdateServer(container);
           value[i].RelayAction(p_action);
+        }
         return true;
       }
       //---------------------------------------

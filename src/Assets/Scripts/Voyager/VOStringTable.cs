@@ -71,7 +71,7 @@ namespace Voyager
         if( string.Equals(asString,"default",StringComparison.CurrentCultureIgnoreCase) )
           asString = DefaultTable;
 
-        if( !DataUtilities.GetTableIndex<StructuredStringList>(table,asString,p_action.ParmProfile.CheckParameter("contain"),out index,false) )
+        if( !DataUtilities.GetTableIndex<StructuredStringList>(table,asString,p_action.ParmProfile.CheckParameter("contain"),out index,false) && !DataUtilities.ValidateIndex(table,asString,out index,debugToConsole) )
         {
           return false;
         }
@@ -97,7 +97,7 @@ namespace Voyager
           asString = DefaultTable;
 
         int index;
-        if( DataUtilities.ValidateIndex( table, asString, out index, debugToConsole) )
+        if( DataUtilities.GetTableIndex<StructuredStringList>(table,asString,false,out index,false) || DataUtilities.ValidateIndex( table, asString, out index, debugToConsole) )
         {
           table[index].ExecuteAction(p_action,"");
         }
@@ -258,7 +258,7 @@ namespace Voyager
           asString = DefaultTable;
 
         int index;
-        if( DataUtilities.GetTableIndex<StructuredStringList>( table, asString, p_action.ParmProfile.CheckParameter("contain"), out index,false) )
+        if( DataUtilities.GetTableIndex<StructuredStringList>( table, asString, p_action.ParmProfile.CheckParameter("contain"), out index,false) || DataUtilities.ValidateIndex(table,asString,out index,debugToConsole) )
         {
           if( p_action.ParmProfile.CheckParameter("value") )
             table[index].ExecuteAction(p_action,"");

@@ -166,6 +166,7 @@ namespace Voyager
                 {
                     field.RemoveAt(index);
                     value.RemoveAt(index);
+                    InitializeDictionary();
                 }
                 return true;
             }
@@ -173,6 +174,7 @@ namespace Voyager
             {
                 field.Clear();
                 value.Clear();
+                InitializeDictionary();
                 return true;
             }
 

@@ -242,6 +242,7 @@ namespace Voyager
             }
             else if (p_action.ParmProfile.CheckParameter("table", IndexType.noindex))
             {
+                retVal = true;
                 for (int i = 0; i < table.Count; i++)
                 {
                     if (!table[i].ExecuteAction(p_action, string.Empty))
@@ -250,7 +251,7 @@ namespace Voyager
                     }
                     if (p_action.ParmProfile.CheckParameter("clearemptytables") && table[i].RowCount == 0)
                     {
-                        table.RemoveAt(i);
+                        table.RemoveAt(i--);
                     }
                 }
             }
@@ -464,7 +465,7 @@ namespace Voyager
                             {
                                 baseNameList.Append(";");
                             }
-                            baseNameList.Append(table[i].GetParameter(null, null));
+                            baseNameList.Append(table[i].BaseName);
                         }
                         return baseNameList.ToString();
                     }
