@@ -152,7 +152,7 @@ namespace UnityEngine
         static float Wrap(float a)
         {
             a %= 360f;
-            if (a < 0) a += 360f;
+            if (a <= 0) a += 360f;
             if (a > 359.9995f) a = 0;
             return (float)Math.Round(a, 4);
         }

@@ -46,6 +46,10 @@ namespace Voyager
                 return SetComponentState(objState);
             }
 
+            if (p_action.ParmProfile.CheckParameter("cullingmask")) return SetCullingMask(p_action);
+
+            if (p_action.ParmProfile.CheckParameter("color")) return SetColor(p_action);
+
             return false;
         }
         #endregion

@@ -827,6 +827,10 @@ namespace Voyager
             {
                 return Regex.Replace(p_source, p_fullTag, Application.dataPath, RegexOptions.IgnoreCase);
             }
+            else if (string.Equals("userid", p_variable, StringComparison.OrdinalIgnoreCase))
+            {
+                return Regex.Replace(p_source, p_fullTag, VOApplication.appUserID, RegexOptions.IgnoreCase);
+            }
 
             return p_source;
         }

@@ -321,7 +321,7 @@ namespace Voyager
 		bool SetUserID(ActionBlock p_action)
 		{
 			// SET User ID
-			userID = p_action.GetParameter(null);
+			userID = appUserID = p_action.GetParameter(null);
 
 			return true;
 		}
