@@ -59,7 +59,7 @@ namespace Voyager
             }
             else if (p_action.ParmProfile.CheckParameter("starthierarchy"))
             {
-                StartCoroutine("StartHierarchy");
+                StartHierarchy(p_action.GetGameObject());
                 return true;
             }
             else if (p_action.ParmProfile.CheckParameter("reorderhierarchy"))

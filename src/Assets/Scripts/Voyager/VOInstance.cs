@@ -409,9 +409,9 @@ namespace Voyager
                 return false;
             }
 
-            foreach (Transform child in childrenRoot)
+            for (int i = childrenRoot.childCount - 1; i >= 0; i--)
             {
-                DestroyGameObject(child.gameObject);
+                DestroyGameObject(childrenRoot.GetChild(i).gameObject);
             }
 
             return true;
