@@ -65,7 +65,7 @@ namespace Voyager
         private List<string> group = new List<string>();
         private bool SetCheckboxGroup(ActionBlock p_action)
         {
-            DataTable table = database.GetDataTable();
+            DataTable table = database.GetDataTable(new ParameterProfile("set[default],table[default]"));
             if (table == null)
             {
                 DebugActionObject("INVALID: Source must return a valid DataBase");

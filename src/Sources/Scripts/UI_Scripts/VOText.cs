@@ -473,7 +473,7 @@ namespace Voyager
             if (string.Equals("<text>", p_variable, StringComparison.OrdinalIgnoreCase))
             {
 
-                return System.Text.RegularExpressions.Regex.Replace(l_source, "<text>", GetTextValue(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                return System.Text.RegularExpressions.Regex.Replace(l_source, p_fullTag, GetTextValue(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 
             }
             else
