@@ -13,8 +13,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
     {
@@ -69,7 +67,6 @@ namespace UnityEngine
             if (o is null || o.destroyed) return;
             Host.pendingDestroy.Add(o);
         }
-        public static void DestroyImmediate(Object o) => Host.DestroyNow(o);
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -121,7 +118,6 @@ namespace UnityEngine
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transform.parent == null ? !isAsset : transform.parent.gameObject.activeInHierarchy);
         public int layer { get => layerValue; set => layerValue = value; }
         public string tag { get => tagValue; set => tagValue = value; }
-        public bool CompareTag(string t) => tagValue == t;
 
         public void SetActive(bool value)
         {
@@ -206,8 +202,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
-        public T GetComponentInChildren<T>() => SelfAndDescendants().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
-        public T[] GetComponentsInChildren<T>() => SelfAndDescendants().SelectMany(g => g.GetComponents<T>()).ToArray();
 
         public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -257,13 +251,10 @@ namespace UnityEngine
         public Transform transform => owner.transform;
         public override string name { get => owner != null ? owner.name : base.name; set { if (owner != null) owner.name = value; else base.name = value; } }
         public string tag { get => owner.tag; set => owner.tag = value; }
-        public bool CompareTag(string t) => owner.CompareTag(t);
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public Component[] GetComponents(Type type) => owner.GetComponents(type);
-        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.SendMessage(method, value, options);
         public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.BroadcastMessage(method, value, options);
     }
@@ -313,13 +304,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.Where(c => c.Runs(routine)).ToList()) c.Stop(); }
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
         public void StopAllCoroutines() { foreach (var c in coroutines.ToList()) c.Stop(); }
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeLater(methodName, time));
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Lifecycle.Message(this, methodName, null);
-        }
-        public static void print(object message) => Debug.Log(message);
     }
 
     // Finds life-cycle and message methods by name, public or not, the most derived first.

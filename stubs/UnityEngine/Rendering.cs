@@ -10,22 +10,11 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main
-        {
-            get
-            {
-                foreach (var go in GameObject.FindGameObjectsWithTag("MainCamera"))
-                    if (go.GetComponent<Camera>() is Camera c && c.enabled) return c;
-                return null;
-            }
-        }
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public int cullingMask { get; set; } = -1;
         public float aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
 
@@ -46,7 +35,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
     }
 
@@ -65,9 +53,7 @@ namespace UnityEngine
         Material[] materialList = { new Material { name = "Default-Material" } };
         public bool enabled { get; set; } = true;
         public Material material { get => materialList.Length > 0 ? materialList[0] : null; set => materialList = new[] { value }; }
-        public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get => materialList; set => materialList = value; }
-        public Material[] sharedMaterials { get => materialList; set => materialList = value; }
     }
     public class MeshRenderer : Renderer { }
 
@@ -82,8 +68,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
-        public int sortingOrder { get; set; }
-        public bool isRootCanvas => !(transform.parent != null && transform.parent.GetComponent<Canvas>() != null);
     }
 
     public class CanvasGroup : Behaviour
@@ -109,7 +93,6 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => Integers[name] = value;
         public int GetInteger(string name) => Integers.TryGetValue(name, out var v) ? v : 0;
         public void SetTrigger(string name) => Triggers.Add(name);
-        public void ResetTrigger(string name) => Triggers.Remove(name);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { stateName = CurrentState };
     }
 }

@@ -14,14 +14,12 @@ namespace UnityEngine.Experimental.Rendering
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public GraphicsFormat graphicsFormat => GraphicsFormat.R8G8B8A8_SRGB;
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     // Pixels are kept as RGBA bytes, the bottom row first, as Unity keeps them.
@@ -92,7 +90,6 @@ namespace UnityEngine
     {
         public static bool LoadImage(this Texture2D tex, byte[] data) => tex.Load(data);
         public static byte[] EncodeToPNG(this Texture2D tex) => EncodeArrayToPNG(tex.pixels, tex.graphicsFormat, (uint)tex.width, (uint)tex.height);
-        public static byte[] EncodeToJPG(this Texture2D tex, int quality = 75) => EncodeArrayToJPG(tex.pixels, tex.graphicsFormat, (uint)tex.width, (uint)tex.height, 0, quality);
 
         static byte[] TopRowFirst(Array array, uint width, uint height)
         {
@@ -157,7 +154,6 @@ namespace UnityEngine
         }
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => loaded.ToList();
         public static void UnloadAllAssetBundles(bool unloadAllObjects) { loaded.Clear(); }
-        public void Unload(bool unloadAllLoadedObjects) => loaded.Remove(this);
 
         public void AddAsset(string assetName, Object asset)
         {
@@ -165,7 +161,6 @@ namespace UnityEngine
             assets[assetName] = asset;
         }
 
-        public bool Contains(string assetName) => Find(assetName, typeof(Object)) != null;
         public Object LoadAsset(string assetName) => LoadAsset(assetName, typeof(Object));
         public T LoadAsset<T>(string assetName) where T : Object => LoadAsset(assetName, typeof(T)) as T;
         public Object LoadAsset(string assetName, Type type) => Find(assetName, type);
@@ -214,7 +209,6 @@ namespace UnityEngine
         }
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
         public Color[] GetPixels() => Enumerable.Repeat((Color)DeviceColor, width * height).ToArray();
     }
 }
@@ -226,7 +220,6 @@ namespace UnityEngine.U2D
     {
         readonly List<Sprite> sprites = new List<Sprite>();
         public void Add(Sprite sprite) => sprites.Add(sprite);
-        public int spriteCount => sprites.Count;
         public Sprite GetSprite(string name) => sprites.FirstOrDefault(s => s.name == name);
     }
 }

@@ -36,9 +36,6 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -85,9 +82,7 @@ namespace UnityEngine
         List<Transform> Siblings => parentTransform?.children;
         public void SetAsFirstSibling() { var s = Siblings; if (s == null) return; s.Remove(this); s.Insert(0, this); }
         public void SetAsLastSibling() { var s = Siblings; if (s == null) return; s.Remove(this); s.Add(this); }
-        public void SetSiblingIndex(int index) { var s = Siblings; if (s == null) return; s.Remove(this); s.Insert(Mathf.Clamp(index, 0, s.Count), this); }
         public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? 0;
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
 
         public Transform Find(string path)
         {
@@ -122,7 +117,6 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
@@ -190,15 +184,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var parentSize = ParentSize;
-            int i = (int)axis;
-            var d = sizeDelta;
-            d[i] = size - parentSize[i] * (anchorMax[i] - anchorMin[i]);
-            sizeDelta = d;
-        }
-
         // The rectangle in world (screen) space, without rotation.
         internal Rect WorldRect
         {
@@ -209,15 +194,6 @@ namespace UnityEngine
                 var p = position;
                 return new Rect(p.x + r.x * s.x, p.y + r.y * s.y, r.width * s.x, r.height * s.y);
             }
-        }
-
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            var r = WorldRect;
-            corners[0] = new Vector3(r.xMin, r.yMin, 0);
-            corners[1] = new Vector3(r.xMin, r.yMax, 0);
-            corners[2] = new Vector3(r.xMax, r.yMax, 0);
-            corners[3] = new Vector3(r.xMax, r.yMin, 0);
         }
 
         internal override void TakeOver(Transform old)

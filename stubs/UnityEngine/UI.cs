@@ -15,7 +15,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
         internal IEnumerable<Delegate> Live => listeners.Where(d => !(d.Target is Object o) || o).ToList();
-        public void RemoveAllListeners() => listeners.Clear();
 
         internal void CopyTo(UnityEventBase other, Dictionary<int, Object> map)
         {
@@ -32,7 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke() { foreach (UnityAction d in Live) d(); }
     }
 
@@ -40,7 +38,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> d in Live) d(arg0); }
     }
 }
@@ -53,8 +50,6 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current => Object.FindObjectsOfType<EventSystem>().FirstOrDefault();
         public int pixelDragThreshold { get; set; } = 10;
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
     }
 
     public class BaseEventData
@@ -89,7 +84,6 @@ namespace UnityEngine.UI
 
     public class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -167,9 +161,6 @@ namespace UnityEngine.UI
                 else t.SetIsOnWithoutNotify(false);
             }
         }
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-        public void SetAllTogglesOff() { bool keep = allowSwitchOff; allowSwitchOff = true; foreach (var t in toggles.ToList()) t.isOn = false; allowSwitchOff = keep; }
     }
 
     [Serializable] public class SliderEvent : Events.UnityEvent<float> { }
@@ -202,7 +193,6 @@ namespace UnityEngine.UI
     {
         string textValue = "";
         public InputFieldEvent onValueChanged { get; set; } = new InputFieldEvent();
-        public InputFieldEvent onEndEdit { get; set; } = new InputFieldEvent();
         public string text
         {
             get => textValue;
@@ -220,7 +210,6 @@ namespace UnityEngine.UI
     {
         public RectTransform content { get; set; }
         public Vector2 normalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get => normalizedPosition.x; set => normalizedPosition = new Vector2(value, normalizedPosition.y); }
         public float verticalNormalizedPosition { get => normalizedPosition.y; set => normalizedPosition = new Vector2(normalizedPosition.x, value); }
     }
 

@@ -120,18 +120,10 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     public static class SceneManager
     {
-        static string active = "";
-        public static Scene GetActiveScene() => new Scene { name = active };
         public static void LoadScene(string sceneName)
         {
-            active = sceneName;
             Host.LoadedScenes.Add(sceneName);
             Debug.Log("LoadScene: " + sceneName);
         }
@@ -189,7 +181,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset
     {
         internal readonly List<InputActionMap> maps = new List<InputActionMap>();
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
         public InputActionMap AddActionMap(string name)
         {
             var m = new InputActionMap(name);
