@@ -7,15 +7,6 @@ namespace Voyager.Tests
     // Data components: table rows, data sets, the database, string tables, server tables and player prefs.
     public class DataTests : SceneTest
     {
-        static string Rows(params string[] rows) => "[" + string.Join(",", rows.Select(r =>
-        {
-            var f = r.Split(';', 6);
-            return "{\"appID\":" + Q(f[0]) + ",\"usrID\":" + Q(f[1]) + ",\"chaID\":" + Q(f[2]) + ",\"invID\":" + Q(f[3])
-                + ",\"infID\":" + Q(f[4]) + ",\"infVal\":" + Q(f[5]) + "}";
-        })) + "]";
-        static string Table(string name, params string[] rows) => "{\"baseName\":" + Q(name) + ",\"row\":" + Rows(rows) + "}";
-        static string Set(string name, params string[] tables) => "{\"baseName\":" + Q(name) + ",\"table\":[" + string.Join(",", tables) + "]}";
-
         static VODataBase DataBase(string name, params string[] sets)
         {
             VODataBase db = null;

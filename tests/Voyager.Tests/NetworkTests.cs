@@ -42,13 +42,12 @@ namespace Voyager.Tests
             using var web = new WebServer();
             web.Files["/a.png"] = UITests.Png(4, 4, new Color32(9, 9, 9, 255));
             web.Files["/b.png"] = UITests.Png(2, 3, new Color32(9, 9, 9, 255));
-            string image(string id, string file, string version) => "{\"baseName\":\"" + id + "\",\"row\":["
-                + string.Join(",", new[] { ("url", web.Url + "/" + file), ("name", file), ("version", version) }.Select(f =>
-                    "{\"appID\":\"app\",\"usrID\":\"usr\",\"chaID\":\"\",\"invID\":\"" + id + "\",\"infID\":\"" + f.Item1 + "\",\"infVal\":\"" + f.Item2 + "\"}")) + "]}";
+            string image(string id, string file, string version) => Table(id, "app;usr;;" + id + ";url;" + web.Url + "/" + file,
+                "app;usr;;" + id + ";name;" + file, "app;usr;;" + id + ";version;" + version);
             Host.BuildScene(() =>
             {
                 Add<VOMath>(new GameObject("Counter"));
-                Add<VODataBase>(new GameObject("Library"), "{\"set\":[{\"baseName\":\"textures\",\"table\":[" + image("img1", "a.png", "1") + "," + image("img2", "b.png", "1") + "]}]}");
+                Add<VODataBase>(new GameObject("Library"), "{\"set\":[" + Set("textures", image("img1", "a.png", "1"), image("img2", "b.png", "1")) + "]}");
                 var cache = Add<VODataBase>(new GameObject("Cache"));
                 Add<VOWWWTexture>(new GameObject("Web"), "{\"timeout\":10,\"cachedTexturesDB\":" + Ref(cache) + ",\"iterationAction\":"
                     + Block("Activate", Server("VOMath", "Counter", "addto[images]"), Server(parameter: "1")) + "}");

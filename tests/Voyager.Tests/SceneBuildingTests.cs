@@ -69,13 +69,6 @@ namespace Voyager.Tests
             Assert.Null(board.transform.parent);
         }
 
-        static string Row(string fields)
-        {
-            var f = fields.Split(';', 6);
-            return "{\"appID\":" + Q(f[0]) + ",\"usrID\":" + Q(f[1]) + ",\"chaID\":" + Q(f[2]) + ",\"invID\":" + Q(f[3]) + ",\"infID\":" + Q(f[4]) + ",\"infVal\":" + Q(f[5]) + "}";
-        }
-        static string Table(string name, params string[] rows) => "{\"baseName\":" + Q(name) + ",\"row\":[" + string.Join(",", rows.Select(Row)) + "]}";
-        static string Set(string name, params string[] tables) => "{\"baseName\":" + Q(name) + ",\"table\":[" + string.Join(",", tables) + "]}";
         static string Module(string id, string parent, params string[] extra) => Set(id, Table("hierarchy", "a;u;m;stgmod;id;" + id, "a;u;m;stgmod;template;CardTemplate",
             "a;u;m;stgmod;parent;" + parent), Table("components", extra));
 

@@ -62,6 +62,15 @@ namespace Voyager.Tests
             "{\"baseName\":" + Q(name) + ",\"action\":[" + string.Join(",", blocks) + "]}";
         protected static string Nodes(params string[] lists) => "{\"node\":[" + string.Join(",", lists) + "]}";
 
+        // The JSON of a VODataBase's sets, tables and rows (a row is "appID;usrID;chaID;invID;infID;infVal").
+        protected static string Table(string name, params string[] rows) => "{\"baseName\":" + Q(name) + ",\"row\":[" + string.Join(",", rows.Select(r =>
+        {
+            var f = r.Split(';', 6);
+            return "{\"appID\":" + Q(f[0]) + ",\"usrID\":" + Q(f[1]) + ",\"chaID\":" + Q(f[2]) + ",\"invID\":" + Q(f[3])
+                + ",\"infID\":" + Q(f[4]) + ",\"infVal\":" + Q(f[5]) + "}";
+        })) + "]}";
+        protected static string Set(string name, params string[] tables) => "{\"baseName\":" + Q(name) + ",\"table\":[" + string.Join(",", tables) + "]}";
+
         // Builds (as a scene loads) a VOActionNode holding the blocks in one list, and activates that list.
         protected static VOActionNode Run(params string[] blocks)
         {

@@ -158,9 +158,7 @@ namespace Voyager.Tests
                 {
                     var go = new GameObject(name, typeof(RectTransform));
                     go.AddComponent<VOCheckBox>();
-                    JsonUtility.FromJsonOverwrite("{\"set\":[{\"baseName\":\"box\",\"table\":[{\"baseName\":\"data\",\"row\":["
-                        + "{\"appID\":\"\",\"usrID\":\"\",\"chaID\":\"\",\"invID\":\"\",\"infID\":\"master\",\"infVal\":\"Out\"},"
-                        + "{\"appID\":\"\",\"usrID\":\"\",\"chaID\":\"\",\"invID\":\"\",\"infID\":\"list\",\"infVal\":\"First;Second\"}]}]}]}", go.GetComponent<VODataBase>());
+                    JsonUtility.FromJsonOverwrite("{\"set\":[" + Set("box", Table("data", ";;;;master;Out", ";;;;list;First;Second")) + "]}", go.GetComponent<VODataBase>());
                     JsonUtility.FromJsonOverwrite(Nodes(
                         List("<CheckboxSelected>", Block("SetParameter", Server("VOActionNode", "Out", "variable[" + name + "]"), Server(parameter: "selected"))),
                         List("<CheckboxDeselected>", Block("SetParameter", Server("VOActionNode", "Out", "variable[" + name + "]"), Server(parameter: "deselected")))), go.GetComponent<VOActionNode>());
