@@ -172,7 +172,7 @@ namespace UnityEngine
         internal static Object Clone(Object original, Transform parent)
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null) return original is Texture2D t ? t.Copy() : original;
+            if (source == null) return original;
             var map = new Dictionary<int, Object>();
             var pairs = new List<(Component from, Component to)>();
             var root = CopyTree(source, map, pairs, true);

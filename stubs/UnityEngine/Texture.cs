@@ -37,13 +37,6 @@ namespace UnityEngine
             pixels = new byte[width * height * 4];
         }
 
-        internal Texture2D Copy()
-        {
-            var t = new Texture2D(width, height, format, false) { name = name };
-            Array.Copy(pixels, t.pixels, pixels.Length);
-            return t;
-        }
-
         internal bool Load(byte[] data)
         {
             try
