@@ -169,7 +169,7 @@ namespace UnityEngine
     // rules, references inside the original pointing at the clone's own objects; then Awake/OnEnable.
     internal static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original)
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null) return original;
@@ -190,7 +190,6 @@ namespace UnityEngine
                 }
             }
             finally { Serialization.remap = previous; }
-            if (parent != null) root.transform.SetParent(parent, false);
             foreach (var g in root.SelfAndDescendants().ToList())
                 if (g.activeInHierarchy)
                     foreach (var c in g.components.ToList()) Lifecycle.Activate(c);

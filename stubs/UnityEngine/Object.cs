@@ -52,11 +52,9 @@ namespace UnityEngine
 
         internal static Object FindById(int id) => live.TryGetValue(id, out var o) && !o.destroyed ? o : null;
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            var clone = (T)Cloner.Clone(original, null);
+            var clone = (T)Cloner.Clone(original);
             var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
             if (t != null) { t.position = position; t.rotation = rotation; }
             return clone;

@@ -41,12 +41,7 @@ namespace Voyager.Tests
         public void D1_RowsAreFoundByKeyThroughTheSourceServerAndNoKeyFindsNone()
         {
             DataBase("DB", Set("main", Table("t0", "a;u;c;i;k;v"), Table("t1", "a;u;c;i;name;Ann")));
-            ServerBlock server(string parameter)
-            {
-                var s = ServerBlock.Create(ObjectType.VODataBase, "DB", parameter);
-                s.Awake(new Container(null));
-                return s;
-            }
+            ServerBlock server(string parameter) => SourceServer(ObjectType.VODataBase, "DB", parameter);
 
             Assert.True(server("set[main],row[a;u;c;i;name]").GetRow(null, out var row));
             Assert.Equal("Ann", row.infVal);

@@ -92,19 +92,16 @@ namespace Voyager.Tests
 
         protected static string Ref(UnityEngine.Object o) => "{\"instanceID\":" + o.GetInstanceID() + "}";
 
-        // Reads a value the way a Source server reads it.
-        protected static string Get(ObjectType type, string path, string parameter)
+        // A Source server as a scene holds one, read the way the code reads it.
+        protected static ServerBlock SourceServer(ObjectType type, string path, string parameter)
         {
             var server = ServerBlock.Create(type, path, parameter);
             server.Awake(new Container(null));
-            return server.GetParameter();
+            return server;
         }
 
-        protected static GameObject GetObject(ObjectType type, string path, string parameter)
-        {
-            var server = ServerBlock.Create(type, path, parameter);
-            server.Awake(new Container(null));
-            return server.GetGameObject();
-        }
+        protected static string Get(ObjectType type, string path, string parameter) => SourceServer(type, path, parameter).GetParameter();
+
+        protected static GameObject GetObject(ObjectType type, string path, string parameter) => SourceServer(type, path, parameter).GetGameObject();
     }
 }
