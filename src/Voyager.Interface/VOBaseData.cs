@@ -52,7 +52,7 @@ namespace Voyager
         }
         protected sealed override bool BaseDataActivate(ActionBlock p_action)
         {
-            if (p_action.ParmProfile.CheckParameter(new string[] { "clear" }))
+            if (p_action.ParmProfile.CheckParameter(new string[] { "clear" }) && !p_action.ParmProfile.CheckParameter(new string[] { "set" }))
             {
                 Clear();
                 return true;

@@ -94,6 +94,18 @@ namespace Voyager.Tests
         }
 
         [Fact]
+        public void D2_ARowRemovalThatMissesSomeTablesNeverDeletesTables()
+        {
+            DataBase("DB", Set("main", Table("t0", "a;u;c;i;x;1"), Table("people", "a;u;c;i;y;2")));
+
+            Run(Block("RemoveElement", Db("set[main],table,row[;;;;x]")),
+                Block("RemoveElement", Db("set[main],table[people],row[;;;;nobody]")));
+
+            Assert.Equal("t0;people", Read("set[main],table"));
+            Assert.Equal(new[] { "", "a;u;c;i;y;2" }, new[] { Read("set[main],table[t0],row"), Read("set[main],table[people],row") });
+        }
+
+        [Fact]
         public void D2_TablesArePastedFromAnotherDatabaseMergingByName()
         {
             DataBase("DB", Set("main", Table("people", "a;u;c;i;name;Ann")));
@@ -106,6 +118,9 @@ namespace Voyager.Tests
             Run(Block("Activate", Db("set[main],pastealltables"), Server("VODataBase", "Other", "set[src],tojson")));
             Assert.Equal("a;u;c;i;name;Ann;a;u;c;i;age;30", Read("set[main],table[people],row"));
             Assert.Equal("2", Read("set[main],table,count"));
+
+            Run(Block("Activate", Db("set[main],clear")));
+            Assert.Equal(new[] { "1", "0" }, new[] { Read("set,count"), Read("set[main],table,count") });
 
             Run(Block("Activate", Db("clear")));
             Assert.Equal("0", Read("set,count"));
@@ -184,6 +199,10 @@ namespace Voyager.Tests
             Assert.Equal(new[] { "0", "1", "3", "1" },
                 new[] { ReadStrings("indexof[colors]"), ReadStrings("indexof[sizes]"), ReadStrings("table[colors],value,count"), ReadStrings("table[colors],value[red]") });
 
+            DataBase("More", Set("x", Table("y", "a;u;c;sizes;list;l;30")));
+            Run(Block("Activate", Strings("pastedatabase"), Server("VODataBase", "More", "set[x],table[y],row[0]")));
+            Assert.Equal(new[] { "30", "2" }, new[] { ReadStrings("table[sizes],value[l]"), ReadStrings("table[sizes],value,count") });
+
             Run(Block("SetParameter", Strings("table[colors],value[red]"), Server(parameter: "9")),
                 Block("SetParameter", Strings("table[default],value[green]"), Server(parameter: "8")),
                 Block("AddElement", Strings("table[sizes]"), Server(parameter: "m;20")),
@@ -223,8 +242,13 @@ namespace Voyager.Tests
             Assert.Equal("7", read("value[hp]"));
             Assert.Same(hero, GetObject(ObjectType.VOServerTable, "Servers", "value[body]"));
 
+            DataBase("DB", Set("main", Table("t", "a;u;c;i;score;1")));
+            Run(Block("AddElement", servers("value,field[score]"), Db("set[main],table[t],row[0],infval")),
+                Block("SetParameter", servers("relayto[score],set[main],table[t],row[0],infval"), Server(parameter: "55")));
+            Assert.Equal(new[] { "55", "7" }, new[] { read("value[score]"), read("value[hp]") });
+
             Run(Block("RemoveElement", servers("value[hp]")));
-            Assert.Equal("body;Hero", read("value"));
+            Assert.Equal("body;Hero;score;55", read("value"));
             Run(Block("RemoveElement", servers("value")));
             Assert.Equal("", read("value"));
         }

@@ -63,13 +63,11 @@ namespace Voyager
       if( p_action.ParmProfile.CheckParameter("relayto",IndexType.text,out asString) )
       {
         fieldValue = asString;
-        return true;
       }
       //---------------------------------------
       if( p_action.ParmProfile.CheckParameter("value",IndexType.text,out asString) )
       {
         fieldValue = asString;
-        return true;
       }
       //---------------------------------------
       if( p_action.ParmProfile.CheckParameter("value",IndexType.noindex) )
@@ -98,6 +96,8 @@ namespace Voyager
         DebugActionObject($"Invalid Index ({fieldValue})");
         return false;
       }
+      value[index].UpdateServer(container);
+      value[index].RelayAction(p_action);
       return true;
     }
 

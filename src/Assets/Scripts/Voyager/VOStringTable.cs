@@ -174,7 +174,7 @@ namespace Voyager
         {
           var table = GetTable( fields.invID, containsTable );
           if(table!=null)
-            table.AddValues( fields.RowString, escapeEscapes, overwrite );
+            table.AddValues( fields.infVal, escapeEscapes, overwrite );
         }
       }
       else if( p_action.Source.ParmProfile.CheckParameter("row",IndexType.text,out asString) )

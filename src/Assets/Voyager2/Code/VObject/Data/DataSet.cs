@@ -185,9 +185,12 @@ namespace Voyager
 
         protected sealed override bool ActionObjectRemoveElement(ActionBlock p_action)
         {
-            if (p_action.ParmProfile.CheckParameter("row") && RelayToDataTable(p_action))
+            if (p_action.ParmProfile.CheckParameter("row"))
             {
-                return true;
+                if (RelayToDataTable(p_action))
+                {
+                    return true;
+                }
             }
             else if (p_action.ParmProfile.CheckParameter("table") && DeleteDataTable(p_action))
             {
