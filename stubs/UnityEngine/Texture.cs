@@ -139,9 +139,8 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromFile(string path)
         {
-            var folder = Directory.Exists(path) ? path : Path.GetDirectoryName(path);
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder)) return null;
-            var bundle = new AssetBundle { folder = folder, name = Path.GetFileName(path) };
+            if (!File.Exists(path)) return null;
+            var bundle = new AssetBundle { folder = Path.GetDirectoryName(path), name = Path.GetFileName(path) };
             loaded.Add(bundle);
             return bundle;
         }

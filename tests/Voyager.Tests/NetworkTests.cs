@@ -98,7 +98,7 @@ namespace Voyager.Tests
             Assert.Null(VOAssetBundle.GetTexture2D("bundled"));
             Host.BuildScene(() =>
             {
-                var bundles = Add<VOAssetBundle>(new GameObject("Bundles"), "{\"bundleFiles\":[\"art.bundle\"]}");
+                var bundles = Add<VOAssetBundle>(new GameObject("Bundles"), "{\"debugToConsole\":true,\"bundleFiles\":[\"art.bundle\",\"missing.bundle\"]}");
                 Add<VOApplication>(new GameObject("App", typeof(EventSystem)), "{\"assetBundleManager\":" + Ref(bundles) + "}");
             });
             var prefab = new GameObject("Chair");
@@ -107,6 +107,7 @@ namespace Voyager.Tests
             Assert.Equal(6, VOAssetBundle.GetTexture2D("bundled").width);
             Assert.Same(prefab, VOAssetBundle.GetObject("Furniture/Chair"));
             Assert.Null(VOAssetBundle.GetTexture2D("nothing"));
+            Assert.Contains(Host.Log, line => line.Contains("INVALID: Asset bundle not found: missing.bundle"));
         }
 
         [Fact]

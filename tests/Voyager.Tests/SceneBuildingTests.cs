@@ -26,47 +26,49 @@ namespace Voyager.Tests
 
         GameObject BoardScene()
         {
-            GameObject board = null;
+            GameObject content = null;
+            File.WriteAllBytes(Path.Combine(Application.streamingAssetsPath, "cards.bundle"), new byte[0]);
             Host.BuildScene(() =>
             {
                 var bundleManager = Add<VOAssetBundle>(new GameObject("Bundles"), "{\"bundleFiles\":[\"cards.bundle\"]}");
                 Add<VOApplication>(new GameObject("App", typeof(EventSystem)), "{\"assetBundleManager\":" + Ref(bundleManager) + "}");
-                board = Child(new GameObject("Table"), "Board");
-                Add<VOInstance>(board, "{\"childrenRoot\":" + Ref(board.transform) + "}");
+                var board = Child(new GameObject("Table"), "Board");
+                content = Child(board, "Content");
+                Add<VOInstance>(board, "{\"childrenRoot\":" + Ref(content.transform) + "}");
                 Host.RegisterPrefab("Templates/Card", Template("Card"));
             });
-            return board;
+            return content;
         }
 
         [Fact]
         public void H1_InstanceCreatesAndRemovesChildren()
         {
-            var board = BoardScene();
+            var content = BoardScene();
             AssetBundle.GetAllLoadedAssetBundles().Single().AddAsset("Specials/Joker", Template("Joker"));
 
             Run(Block("AddElement", Board("prefabpath[Templates],prefabname[Card]"), Server(parameter: "card1")),
                 Block("AddElement", Board("prefabpath[Specials],prefabname[Joker]"), Server(parameter: "card2")),
                 Block("AddElement", Board("empty[slot]")),
-                Block("AddElement", Board("component[togglegroup]"), Server("GameObject", "Table/Board/slot")));
+                Block("AddElement", Board("component[togglegroup]"), Server("GameObject", "Table/Board/Content/slot")));
             Host.Frame();
 
-            Assert.Equal(new[] { "card1", "card2", "slot" }, Enumerable.Range(0, board.transform.childCount).Select(i => board.transform.GetChild(i).name));
-            Assert.Equal("yes", Get(ObjectType.VOActionNode, "Table/Board/card1", "variable[started]"));
-            Assert.Equal("yes", Get(ObjectType.VOActionNode, "Table/Board/card2", "variable[started]"));
-            Assert.NotNull(board.transform.GetChild(2).GetComponent<ToggleGroup>());
+            Assert.Equal(new[] { "card1", "card2", "slot" }, Enumerable.Range(0, content.transform.childCount).Select(i => content.transform.GetChild(i).name));
+            Assert.Equal("yes", Get(ObjectType.VOActionNode, "Table/Board/Content/card1", "variable[started]"));
+            Assert.Equal("yes", Get(ObjectType.VOActionNode, "Table/Board/Content/card2", "variable[started]"));
+            Assert.NotNull(content.transform.GetChild(2).GetComponent<ToggleGroup>());
             Assert.Equal(new[] { "3", "2" }, new[] { Get(ObjectType.VOInstance, "Table/Board", "childcount"), Get(ObjectType.VOInstance, "Table/Board", "childcount,contain[card]") });
 
             Run(Block("RemoveElement", Board("childinorder"), Server(parameter: "0")));
             Host.Frame();
-            Assert.Equal(new[] { "card2", "slot" }, Enumerable.Range(0, board.transform.childCount).Select(i => board.transform.GetChild(i).name));
+            Assert.Equal(new[] { "card2", "slot" }, Enumerable.Range(0, content.transform.childCount).Select(i => content.transform.GetChild(i).name));
 
             Run(Block("Activate", Board("destroychildren")));
             Host.Frame();
-            Assert.Equal(0, board.transform.childCount);
+            Assert.Equal(0, content.transform.childCount);
             Assert.Null(GameObject.Find("card2"));
 
             Run(Block("Activate", Board("unparent")));
-            Assert.Null(board.transform.parent);
+            Assert.Null(GameObject.Find("Board").transform.parent);
         }
 
         static string Module(string id, string parent, params string[] extra) => Set(id, Table("hierarchy", "a;u;m;stgmod;id;" + id, "a;u;m;stgmod;template;CardTemplate",
@@ -115,6 +117,22 @@ namespace Voyager.Tests
 
             Run(Block("Activate", Server("VOHierarchy", "Hierarchy", "destroyhierarchy"), Server("VODataBase", "Modules")));
             Assert.Equal("yes", Get(ObjectType.VOActionNode, "Board/card1", "variable[destroyed]"));
+        }
+
+        [Fact]
+        public void H2_DestroyHierarchyOfAnObjectDestroysEveryModuleUnderIt()
+        {
+            Directory.CreateDirectory(persistentPath);
+            File.WriteAllText(Path.Combine(persistentPath, "kill.van"), Nodes(List("<destroyhierarchy>", Block("Activate", Server("VOActionNode", "/", "destroy"), Server("GameObject", "/")))));
+            HierarchyScene(Module("card1", "Board", "a;u;m;comp;compname;kill.van"), Module("card2", "Board", "a;u;m;comp;compname;kill.van"),
+                Module("card3", "Board", "a;u;m;comp;compname;kill.van"));
+            Run(Block("Activate", Server("VOHierarchy", "Hierarchy", "buildhierarchy")));
+            Assert.True(Host.FramesUntil(() => Sent("buildhierarchy", "success")));
+            Assert.Equal(3, GameObject.Find("Board").transform.childCount);
+
+            Run(Block("Activate", Server("VOHierarchy", "Hierarchy", "destroyhierarchy"), Server("GameObject", "Board")));
+
+            Assert.Equal(0, GameObject.Find("Board").transform.childCount);
         }
 
         [Fact]

@@ -134,9 +134,9 @@ namespace Voyager
                 }
 
                 // Destroy the hierarchies of every child database
-                foreach (Transform child in sourceObj.transform)
+                for (int i = sourceObj.transform.childCount - 1; i >= 0; i--)
                 {
-                    DestroyDatabaseHierarchy(child.GetComponent<VODataBase>());
+                    DestroyDatabaseHierarchy(sourceObj.transform.GetChild(i).GetComponent<VODataBase>());
                 }
                 
                 return true;

@@ -391,7 +391,7 @@ namespace Voyager
 
             if (Int32.TryParse(p_action.GetParameter(), out childIndex))
             {
-                Transform desTrans = transform.GetChild(childIndex);
+                Transform desTrans = (childrenRoot == null ? transform : childrenRoot).GetChild(childIndex);
 
                 if (desTrans != null)
                 {
