@@ -19,6 +19,7 @@ namespace Voyager
             button.enabled = (p_newState == ObjectState.Enabled);
             return true;
         }
+        public override void UpdateComponentState(ObjectState p_newState) { base.UpdateComponentState(p_newState); OnComponentStateUpdate(p_newState); }
         protected sealed override bool BaseInteractableSetParameter(ActionBlock p_action)
         {
             bool bParm;

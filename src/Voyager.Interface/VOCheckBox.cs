@@ -27,6 +27,7 @@ namespace Voyager
             toggle.enabled = (p_newState == ObjectState.Enabled);
             return true;
         }
+        public override void UpdateComponentState(ObjectState p_newState) { base.UpdateComponentState(p_newState); OnComponentStateUpdate(p_newState); }
         protected sealed override bool BaseInteractableActivate(ActionBlock p_action)
         {
             if (p_action.ParmProfile.CheckParameter(new string[] { "setcheckboxgroup" }))

@@ -134,6 +134,10 @@ namespace Voyager.Tests
             Run(Block("Activate", scroller("scrollleft")), Block("Activate", scroller("scrollright")));
             Assert.Equal(-(width + 10), pages.anchoredPosition.x, 3);
             Assert.Equal(new[] { "false", "true", "false" }, new[] { on(0), on(1), on(2) });
+
+            Run(Block("Activate", scroller("rebuildhierarchy")));
+            Host.Frame();
+            Assert.Equal(new[] { "false", "true", "false" }, new[] { on(0), on(1), on(2) });
         }
     }
 }

@@ -116,6 +116,9 @@ namespace Voyager.Tests
 
             Run(Block("SetParameter", Server("VOButton", "Button", "interactable"), Server(parameter: "false")));
             Assert.False(button.interactable);
+
+            Run(Block("SetParameter", Server("VOButton", "Button", "componentstate"), Server(parameter: "Disabled")));
+            Assert.False(button.enabled);
         }
 
         [Fact]
@@ -176,9 +179,11 @@ namespace Voyager.Tests
             Assert.Equal("True", Get(ObjectType.VOCheckBox, "First", "ison"));
 
             Run(Block("Activate", box("setstate"), Server(parameter: "false")), Block("Activate", box("toggle")),
-                Block("SetParameter", box("interactable"), Server(parameter: "false")));
+                Block("SetParameter", box("interactable"), Server(parameter: "false")),
+                Block("SetParameter", box("componentstate"), Server(parameter: "Disabled")));
             Assert.Equal("deselected", state("First"));
             Assert.False(first.interactable);
+            Assert.False(first.enabled);
         }
 
         [Fact]
@@ -188,10 +193,12 @@ namespace Voyager.Tests
             Host.BuildScene(() => slider = Add<VOSlider>(new GameObject("Volume", typeof(RectTransform))).GetComponent<Slider>());
 
             slider.value = 0.75f;
-            Run(Block("SetParameter", Server("VOSlider", "Volume", "interactable"), Server(parameter: "false")));
+            Run(Block("SetParameter", Server("VOSlider", "Volume", "interactable"), Server(parameter: "false")),
+                Block("SetParameter", Server("VOSlider", "Volume", "componentstate"), Server(parameter: "Disabled")));
 
             Assert.Equal("0.75", Get(ObjectType.VOSlider, "Volume", "value"));
             Assert.False(slider.interactable);
+            Assert.False(slider.enabled);
         }
 
         SpriteAtlas ImageSources()
@@ -282,6 +289,7 @@ namespace Voyager.Tests
             Assert.False(mask.showMaskGraphic);
             Assert.False(mask.enabled);
             Assert.True(image.enabled);
+            Assert.Equal("Enabled", Get(ObjectType.VOImage, "Canvas/Picture", "componentstate"));
             Run(Block("SetParameter", picture("componentstate"), Server(parameter: "Disabled")));
             Assert.False(image.enabled);
 
@@ -382,6 +390,7 @@ namespace Voyager.Tests
                 Block("SetParameter", menu("componentstate,graphicraycaster"), Server(parameter: "Disabled")));
             Assert.Equal((0.3f, false, false, RenderMode.WorldSpace), (group.alpha, group.blocksRaycasts, group.interactable, canvas.renderMode));
             Assert.False(canvas.GetComponent<GraphicRaycaster>().enabled);
+            Assert.True(canvas.enabled);
             Run(Block("SetParameter", menu("componentstate"), Server(parameter: "Enabled")));
             Assert.True(canvas.enabled);
             Assert.Equal(("1920", "1080"), (Get(ObjectType.VOCanvas, "Menu", "width"), Get(ObjectType.VOCanvas, "Menu", "height")));
@@ -453,7 +462,7 @@ namespace Voyager.Tests
                 Block("SetParameter", clip("padding[right],percent[width],invert"), Server(parameter: "0.75")),
                 Block("SetParameter", clip("padding[bottom]"), Server(parameter: "7")));
 
-            Assert.Equal(new Vector4(5, 10, 50, 7), mask.padding);
+            Assert.Equal(new Vector4(5, 7, 50, 10), mask.padding);
         }
     }
 }

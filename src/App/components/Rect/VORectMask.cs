@@ -89,7 +89,7 @@ namespace Voyager
             return false;
         }
 
-        private bool SetTopPadding(ActionBlock p_action)
+        private bool SetBottomPadding(ActionBlock p_action)
         {
             if (float.TryParse(p_action.GetParameter(), out float paddingValue))
             {
@@ -139,7 +139,7 @@ namespace Voyager
             return false;
         }
 
-        private bool SetBottomPadding(ActionBlock p_action)
+        private bool SetTopPadding(ActionBlock p_action)
         {
             if (float.TryParse(p_action.GetParameter(), out float paddingValue))
             {

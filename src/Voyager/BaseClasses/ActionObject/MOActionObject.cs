@@ -339,7 +339,7 @@ namespace Voyager
 
             bool result = MOActionObjectSetParameter(p_action);
 
-            if (p_action.ParmProfile.CheckParameter("componentstate") &&
+            if (!(result && p_action.ParmProfile.Count > 1) && p_action.ParmProfile.CheckParameter("componentstate") &&
                 DataUtilities.EnumParameter(p_action.GetParameter(), out ObjectState carouselCommand))
             {
                 UpdateComponentState(carouselCommand);

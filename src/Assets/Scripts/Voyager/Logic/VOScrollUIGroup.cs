@@ -316,7 +316,7 @@ namespace Voyager
             //Clear old counters
             for (int i = 0; i < counterList.Count; i++)
             {
-                GameObject.Destroy(counterList[i].gameObject);
+                countersRoot.DestroyGameObject(counterList[i].gameObject);
             }
 
             counterList.Clear();

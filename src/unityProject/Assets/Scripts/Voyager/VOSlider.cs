@@ -36,6 +36,12 @@ namespace Voyager
             return true;
         }
 
+        public override void UpdateComponentState(ObjectState p_newState)
+        {
+            base.UpdateComponentState(p_newState);
+            OnComponentStateUpdate(p_newState);
+        }
+
         protected sealed override bool BaseInteractableActivate(ActionBlock p_action)
         {
             DebugActionObject("INVALID: Action Parameters");
