@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -78,6 +79,17 @@ namespace Voyager.Tests
             Host.BuildScene(() => node = Add<VOActionNode>(new GameObject("Runner"), Nodes(List("run", blocks))));
             node.ActivateNode(0);
             return node;
+        }
+
+        // Activates a block as its list does and hands back what the action answered.
+        protected static bool Succeeds(string block) => Run(block).Node[0].action[0].Activate();
+
+        // Runs the steps on a device whose locale writes decimals with a comma.
+        protected static void OnCommaDecimals(Action steps)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { steps(); } finally { CultureInfo.CurrentCulture = culture; }
         }
 
         // A UI Text with its VOText, as a scene holds one.

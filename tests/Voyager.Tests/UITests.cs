@@ -79,6 +79,9 @@ namespace Voyager.Tests
 
             Assert.Equal("typed", Get(ObjectType.VOText, "Field", "text"));
             if (GameObject.Find("Field").GetComponent<Selectable>() is Selectable field) Assert.False(field.interactable);
+
+            Run(Block("SetParameter", Server("VOText", "Field", "componentstate"), Server(parameter: "Disabled")));
+            Assert.False(((Behaviour)GameObject.Find("Field").GetComponent(kind)).enabled);
         }
 
         [Fact]
@@ -246,6 +249,9 @@ namespace Voyager.Tests
 
             Run(Block("SetParameter", Server("VOImage", "Canvas/Raw", "sourceimage"), Server(parameter: "photo.png")));
             Assert.Equal(20, raw.texture.height);
+            Assert.True(Succeeds(Block("Activate", Server("VOImage", "Canvas/Raw", "writetexture"), Server(parameter: "raw.png"))));
+            Assert.True(File.Exists(Path.Combine(persistentPath, "raw.png")));
+            Assert.Null(TextureUtilities.GetTextureFromAtlas("missing"));
         }
 
         [Fact]
@@ -266,9 +272,9 @@ namespace Voyager.Tests
             string size() => Get(ObjectType.VOImage, "Canvas/Picture", "width") + "x" + Get(ObjectType.VOImage, "Canvas/Picture", "height");
             Assert.Equal(40, image.sprite.texture.width);
 
-            Run(Block("SetParameter", picture("size"), Server(parameter: "full")));
+            Assert.True(Succeeds(Block("SetParameter", picture("size"), Server(parameter: "full"))));
             Assert.Equal("2160x1080", size());
-            Run(Block("SetParameter", picture("size"), Server(parameter: "fit")));
+            Assert.True(Succeeds(Block("SetParameter", picture("size"), Server(parameter: "fit"))));
             Assert.Equal("1920x960", size());
             Run(Block("SetParameter", picture("size"), Server(parameter: "200;100")));
             Assert.Equal("200x100", size());
@@ -318,6 +324,9 @@ namespace Voyager.Tests
                 Block("SetParameter", Server("VOSprite", "Sprite", "componentstate"), Server(parameter: "Disabled")));
             Assert.Equal(new Color(0, 1, 0, 0.5f), sprite.color);
             Assert.False(sprite.enabled);
+
+            OnCommaDecimals(() => Run(Block("SetParameter", Server("VOSprite", "Sprite", "alpha"), Server(parameter: "0.25"))));
+            Assert.Equal(0.25f, sprite.color.a);
         }
 
         [Fact]
@@ -383,6 +392,12 @@ namespace Voyager.Tests
             Run(Block("Activate", menu("fadein")));
             Assert.Equal((1f, true, true), (group.alpha, canvas.enabled, group.interactable));
 
+            Host.Frame(0.1f);
+            Run(Block("SetParameter", menu("alpha[0.4]"), Server(parameter: "0.5")));
+            Assert.Equal(0.875f, group.alpha, 3);
+            Host.Frames(3, 0.25f);
+            Assert.Equal(0.5f, group.alpha);
+
             Run(Block("SetParameter", menu("alpha"), Server(parameter: "0.3")),
                 Block("SetParameter", menu("blocksraycasts"), Server(parameter: "false")),
                 Block("SetParameter", menu("interactable"), Server(parameter: "false")),
@@ -429,6 +444,7 @@ namespace Voyager.Tests
                 Block("SetParameter", box("eulerangles"), Server(parameter: "0;0;90")),
                 Block("SetParameter", box("scale"), Server(parameter: "2;2;1")));
             Assert.Equal((new Vector2(8, 9), 90f, new Vector3(2, 2, 1)), (rect.anchoredPosition, rect.localEulerAngles.z, rect.localScale));
+            Assert.Equal(("8", "9"), (read("position[x]"), read("position[y]")));
 
             Run(Block("SetParameter", box("position,animate,duration[0.1]"), Server(parameter: "100;0")));
             Host.Frame(0.02f);
@@ -463,6 +479,9 @@ namespace Voyager.Tests
                 Block("SetParameter", clip("padding[bottom]"), Server(parameter: "7")));
 
             Assert.Equal(new Vector4(5, 7, 50, 10), mask.padding);
+
+            OnCommaDecimals(() => Run(Block("SetParameter", clip("padding[left]"), Server(parameter: "2.5"))));
+            Assert.Equal(2.5f, mask.padding.x);
         }
     }
 }

@@ -118,10 +118,10 @@ namespace Voyager
         }
       }
 
-      else if (p_action.ParmProfile.CheckParameter("alpha"))
+      else if (p_action.ParmProfile.CheckParameter("alpha", IndexType.noindex))
       {
         // check if we can parse the alpha value
-        if (!float.TryParse(p_action.GetParameter(), out float value)) return false;
+        if (!DataUtilities.ToSingle(p_action.GetParameter(), out float value)) return false;
 
         bool noInteractivity = p_action.ParmProfile.CheckParameter("nointeractivity");
 
@@ -133,12 +133,12 @@ namespace Voyager
       else if (p_action.ParmProfile.CheckParameter("alpha", IndexType.number, out string alphaIndex))
       {
         // check if we can parse the alpha value
-        if (!float.TryParse(p_action.GetParameter(), out float value)) return false;
+        if (!DataUtilities.ToSingle(p_action.GetParameter(), out float value)) return false;
 
-        float.TryParse(alphaIndex, out float duration);
+        DataUtilities.ToSingle(alphaIndex, out float duration);
 
         // animate the alpha value
-        StartCoroutine(StartAnimate(value));
+        StartCoroutine(StartAnimate(value, duration));
         return true;
       }
 
@@ -217,24 +217,26 @@ namespace Voyager
       }
     }
 
-    private IEnumerator StartAnimate(float p_targetAlpha)
+    private IEnumerator StartAnimate(float p_targetAlpha, float p_duration = 0.0f)
     {
       float currAlpha = canvasGroup.alpha;
       float delta = p_targetAlpha - currAlpha;
 
       float currTime = 0.0f;
-      float endTime = animDuration;
+      float endTime = p_duration > 0.0f ? p_duration : animDuration;
 
       while (currTime < endTime)
       {
         currTime += Time.deltaTime;
-        currAlpha += Time.deltaTime / animDuration * delta;
+        currAlpha += Time.deltaTime / endTime * delta;
 
         // set new Alpha
         canvasGroup.alpha = currAlpha;
 
         yield return null;
       }
+
+      canvasGroup.alpha = p_targetAlpha;
 
       // disable canvas if alpha is 0
       if (p_targetAlpha == 0.0f) UpdateComponentState(ObjectState.Disabled);

@@ -197,7 +197,7 @@ namespace Voyager
             if (delta)
             {
                 float sensitivity = p_action.ParmProfile.CheckParameter("sensitivity", IndexType.number, out string sensitivityValue) ?
-                    float.Parse(sensitivityValue) : 1f;
+                    DataUtilities.ToSingle(sensitivityValue) : 1f;
 
                 targetPos = new Vector2(rect.anchoredPosition.x + (l_pos.x * sensitivity), rect.anchoredPosition.y + (l_pos.y * sensitivity));
             }
@@ -288,6 +288,7 @@ namespace Voyager
                 catch
                 {
                     VOApplication.DebugMessage("Parameters should be numeric (" + parameterValue + ")");
+                    return false;
                 }
             }
             else
@@ -296,6 +297,10 @@ namespace Voyager
                 {
                     x = l_offsetMax.x;
                     y = l_offsetMax.y;
+                }
+                else
+                {
+                    return false;
                 }
             }
 
@@ -329,6 +334,7 @@ namespace Voyager
                 catch
                 {
                     VOApplication.DebugMessage("Parameters should be numeric (" + parameterValue + ")");
+                    return false;
                 }
             }
             else
@@ -337,6 +343,10 @@ namespace Voyager
                 {
                     x = l_offsetMax.x;
                     y = l_offsetMax.y;
+                }
+                else
+                {
+                    return false;
                 }
             }
 
@@ -654,7 +664,7 @@ namespace Voyager
                     {
                         return rect.rect.height.ToString();
                     }
-                    else if (p_profile.CheckParameter("position"))
+                    else if (p_profile.CheckParameter("position", IndexType.noindex))
                     {
                         return rect.anchoredPosition.x.ToString() + ";" + rect.anchoredPosition.y.ToString();
                     }

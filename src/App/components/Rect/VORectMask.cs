@@ -66,7 +66,7 @@ namespace Voyager
 
         private bool SetLeftPadding(ActionBlock p_action)
         {
-            if (float.TryParse(p_action.GetParameter(), out float paddingValue))
+            if (DataUtilities.ToSingle(p_action.GetParameter(), out float paddingValue))
             {
                 // If we apply a percent, calculate offest
                 if (p_action.ParmProfile.CheckParameter("percent", out string dimension))
@@ -91,7 +91,7 @@ namespace Voyager
 
         private bool SetBottomPadding(ActionBlock p_action)
         {
-            if (float.TryParse(p_action.GetParameter(), out float paddingValue))
+            if (DataUtilities.ToSingle(p_action.GetParameter(), out float paddingValue))
             {
                 // If we apply a percent, calculate offest
                 if (p_action.ParmProfile.CheckParameter("percent", out string dimension))
@@ -116,7 +116,7 @@ namespace Voyager
 
         private bool SetRightPadding(ActionBlock p_action)
         {
-            if (float.TryParse(p_action.GetParameter(), out float paddingValue))
+            if (DataUtilities.ToSingle(p_action.GetParameter(), out float paddingValue))
             {
                 // If we apply a percent, calculate offest
                 if (p_action.ParmProfile.CheckParameter("percent", out string dimension))
@@ -141,7 +141,7 @@ namespace Voyager
 
         private bool SetTopPadding(ActionBlock p_action)
         {
-            if (float.TryParse(p_action.GetParameter(), out float paddingValue))
+            if (DataUtilities.ToSingle(p_action.GetParameter(), out float paddingValue))
             {
                 // If we apply a percent, calculate offest
                 if (p_action.ParmProfile.CheckParameter("percent", out string dimension))

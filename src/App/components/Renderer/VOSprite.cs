@@ -207,7 +207,7 @@ namespace Voyager
 
             string parameter = p_action.GetParameter();
 
-            if (float.TryParse(parameter, out var alpha))
+            if (DataUtilities.ToSingle(parameter, out var alpha))
             {
                 Color color = new Color(spriteComp.color.r, spriteComp.color.g, spriteComp.color.b, alpha);
                 spriteComp.color = color;

@@ -166,6 +166,11 @@ namespace Voyager
             {
                 inputFieldComp.enabled = p_newState == ObjectState.Enabled;
             }
+
+            if (tmproInputField != null)
+            {
+                tmproInputField.enabled = p_newState == ObjectState.Enabled;
+            }
         }
 
         protected sealed override bool BaseLoopSetParameter(ActionBlock p_action)
@@ -288,7 +293,7 @@ namespace Voyager
         {
             try
             {
-                textComp.color = new Color(textComp.color.r, textComp.color.g, textComp.color.b, float.Parse(p_alpha));
+                textComp.color = new Color(textComp.color.r, textComp.color.g, textComp.color.b, DataUtilities.ToSingle(p_alpha));
                 return true;
             }
             catch
@@ -350,7 +355,7 @@ namespace Voyager
         {
             try
             {
-                tmproComp.color = new Color(tmproComp.color.r, tmproComp.color.g, tmproComp.color.b, float.Parse(p_alpha));
+                tmproComp.color = new Color(tmproComp.color.r, tmproComp.color.g, tmproComp.color.b, DataUtilities.ToSingle(p_alpha));
                 return true;
             }
             catch
@@ -438,7 +443,7 @@ namespace Voyager
 
         protected sealed override string BaseLoopGetParameter(ParameterProfile p_profile = null, string p_password = null)
         {
-            if (p_profile != null && p_profile.CheckParameter("text"))
+            if (p_profile != null && p_profile.CheckParameter("text") && GetTextValue != null)
             {
                 return DataUtilities.ProccessString(GetTextValue());
             }
@@ -473,7 +478,7 @@ namespace Voyager
             if (string.Equals("<text>", p_variable, StringComparison.OrdinalIgnoreCase))
             {
 
-                return System.Text.RegularExpressions.Regex.Replace(l_source, p_fullTag, GetTextValue(), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                return System.Text.RegularExpressions.Regex.Replace(l_source, p_fullTag, GetTextValue().Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 
             }
             else

@@ -19,7 +19,7 @@ namespace Voyager
         {
             if (VOApplication.appSpriteAtlas != null)
             {
-                Texture2D result = VOApplication.appSpriteAtlas.GetSprite(p_name).texture;
+                Texture2D result = VOApplication.appSpriteAtlas.GetSprite(p_name)?.texture;
 
                 if (p_debug)
                 {

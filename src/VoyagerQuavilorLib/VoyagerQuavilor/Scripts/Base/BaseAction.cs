@@ -539,7 +539,7 @@ namespace Voyager
         public static bool ToSingle(string p_value, out float p_float)
         {
             p_value = p_value.Replace(",", ".");
-            if (float.TryParse(p_value, out p_float))
+            if (float.TryParse(p_value, System.Globalization.NumberStyles.Float, VOApplication.Culture, out p_float))
                 return true;
             else return false;
         }

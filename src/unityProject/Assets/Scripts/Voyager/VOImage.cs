@@ -168,7 +168,7 @@ namespace Voyager
                 }
                 else if (imageComp != null && p_action.ParmProfile.CheckParameter("alpha"))
                 {
-                    float l_fade = float.Parse(p_action.GetParameter());
+                    if (!DataUtilities.ToSingle(p_action.GetParameter(), out float l_fade)) return false;
                     Color c_imageColor = imageComp.color;
                     c_imageColor.a = l_fade;
                     imageComp.color = c_imageColor;
@@ -303,6 +303,8 @@ namespace Voyager
                     float vWidth = vHeight / aspect;
                     rect.sizeDelta = new Vector2(vWidth, vHeight);
                 }
+
+                return true;
             }
             else if (string.Equals(p_size, "fit", System.StringComparison.OrdinalIgnoreCase))
             {
@@ -319,10 +321,12 @@ namespace Voyager
                     float vHeight = vWidth * aspect;
                     rect.sizeDelta = new Vector2(vWidth, vHeight);
                 }
+
+                return true;
             }
             else if (p_widthPercent)
             {
-                if (float.TryParse(p_size, out float l_width))
+                if (DataUtilities.ToSingle(p_size, out float l_width))
                 {
                     float vWidth = l_width * canvas.rect.width;
                     float vHeight = vWidth * aspect;
@@ -333,7 +337,7 @@ namespace Voyager
             }
             else if (p_heightPercent)
             {
-                if (float.TryParse(p_size, out float l_height))
+                if (DataUtilities.ToSingle(p_size, out float l_height))
                 {
                     float vHeight = l_height * canvas.rect.height;
                     float vWidth = vHeight / aspect;
@@ -444,7 +448,8 @@ namespace Voyager
 
         private bool SerializeTexture(ActionBlock p_action)
         {
-            Texture2D l_img = imageComp.sprite.texture;
+            Texture2D l_img = GetTextureValue != null ? GetTextureValue() : null;
+            if (l_img == null) return false;
 
             return BaseAction.SerializeTexture(p_action.GetParameter(), l_img, debugToConsole);
         }
