@@ -80,7 +80,7 @@ namespace Voyager
             UpdateUI(doAnimate);
 
             yield return new WaitForSeconds(animDuration);
-            SetChildrenVisibility(false);
+            if (!childrenVisible) SetChildrenVisibility(false);
         }
 
         /// <summary>

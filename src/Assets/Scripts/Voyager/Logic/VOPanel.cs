@@ -23,7 +23,7 @@ namespace Voyager
 
                 if (childData.control != null)
                 {
-                    childData.control.SetTargetUIPosition(new Vector2(childData.control.TargetUIPosition.x, childData.control.TargetUIPosition.y + cumulativeOffsetY));
+                    childData.control.SetTargetUIPosition(new Vector2(childData.control.TargetUIPosition.x, cumulativeOffsetY));
                     cumulativeOffsetY -= childData.control.TargetUISize.y + childSpacing;
                     childData.control.StartUpdate(false);
                 }

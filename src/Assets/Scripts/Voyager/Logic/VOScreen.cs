@@ -172,7 +172,7 @@ namespace Voyager
         {
             ObjectState state;
 
-            if(p_action.ParmProfile.CheckParameter("componentstate"))
+            if(scrollRect != null && p_action.ParmProfile.CheckParameter("componentstate"))
             {
                 if(DataUtilities.EnumParameter(p_action.GetParameter(), out state))
                 {
@@ -186,7 +186,9 @@ namespace Voyager
 
         private bool SetChildSpacing(string p_spacing)
         {
-            return float.TryParse(p_spacing, out this.childSpacing) ? true : false;
+            if (!float.TryParse(p_spacing, out float l_spacing)) return false;
+            childSpacing = l_spacing;
+            return true;
         }
 
         private bool ShowScreen(ActionBlock p_action)
@@ -284,6 +286,7 @@ namespace Voyager
             yield return new WaitForEndOfFrame();
 
             float contentHeight = ContentHeight - canvasScaler.referenceResolution.y + ScrollPadding;
+            if (contentHeight <= 0.0f) yield break;
             float startPos = scrollRect.verticalNormalizedPosition;
             float targetPos = 1.0f - Mathf.Abs(p_pos) / contentHeight;
 
@@ -292,6 +295,8 @@ namespace Voyager
                 scrollRect.verticalNormalizedPosition = Mathf.SmoothStep(startPos, targetPos, t);
                 yield return null;
             }
+
+            scrollRect.verticalNormalizedPosition = targetPos;
         }
 
         private bool SetScrollPosition(string p_normPos)

@@ -186,11 +186,12 @@ namespace Voyager
                 if (p_size.y > TargetUISize.y)
                 {
                     Vector2 newTargetSize = new Vector2(TargetUISize.x, p_size.y);
+                    Vector2 sizeDelta = new Vector2(0.0f, p_size.y - TargetUISize.y);
                     SetTargetUISize(newTargetSize);
                     StartUpdate(p_animate);
 
                     if (upperUIControl != null && canvas != null && canvas.enabled)
-                        upperUIControl.SyncSizeDelta(new Vector2(0.0f, p_size.y - TargetUISize.y), p_animate);
+                        upperUIControl.SyncSizeDelta(sizeDelta, p_animate);
                 }
             }
 
@@ -294,9 +295,9 @@ namespace Voyager
                         break;
 
                     if (i < currentPage)
-                        scrollRectControl.TranslateDelta(rect.sizeDelta.x * (i) - childOffset, 0.0f);
+                        scrollRectControl.TranslateDelta((rect.sizeDelta.x + childOffset) * (currentPage - i), 0.0f);
                     else
-                        scrollRectControl.TranslateDelta(-rect.sizeDelta.x * (i) - childOffset, 0.0f);
+                        scrollRectControl.TranslateDelta(-(rect.sizeDelta.x + childOffset) * (i - currentPage), 0.0f);
 
                     currentPage = i;
                     UpdateCounters();

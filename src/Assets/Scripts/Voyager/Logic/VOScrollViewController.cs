@@ -68,7 +68,7 @@ namespace Voyager
         {
             yield return new WaitForEndOfFrame();
 
-            float contentHeight = contentRoot.sizeDelta.y - contentRoot.sizeDelta.y + ScrollPadding;
+            float contentHeight = contentRoot.sizeDelta.y - scrollView.rect.height + ScrollPadding;
             float startPos = scrollRect.verticalNormalizedPosition;
             float targetPos = 1.0f - Mathf.Abs(p_pos) / contentHeight;
 
@@ -79,6 +79,7 @@ namespace Voyager
                     scrollRect.verticalNormalizedPosition = Mathf.SmoothStep(startPos, targetPos, t);
                     yield return null;
                 }
+                scrollRect.verticalNormalizedPosition = targetPos;
             }
               
             else

@@ -496,7 +496,7 @@ namespace Voyager
                 if (p_profile.CheckParameter("childrencount")) return (((header != null) ? nestedChild.Count - 1 : nestedChild.Count).ToString());
                 if (p_profile.CheckParameter("childrenvisible")) return childrenVisible.ToString();
                 if (p_profile.CheckParameter("childspacing")) return childSpacing.ToString();
-                if (p_profile.CheckParameter("upperuicontroller")) return upperUIControl.gameObject.name.ToString();
+                if (p_profile.CheckParameter("upperuicontroller")) return upperUIControl != null ? upperUIControl.gameObject.name.ToString() : null;
             }
             return null;
         }
