@@ -189,7 +189,7 @@ namespace UnityEngine
         public static WebCamDevice[] devices => new[] { new WebCamDevice { name = "Stand-in Camera", isFrontFacing = false } };
         public string deviceName { get; set; }
         public bool isPlaying { get; private set; }
-        public int videoRotationAngle => 0;
+        public int videoRotationAngle { get; set; }
         public bool videoVerticallyMirrored => false;
 
         public WebCamTexture() : this(devices[0].name, 640, 480) { }

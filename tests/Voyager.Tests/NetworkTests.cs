@@ -136,10 +136,12 @@ namespace Voyager.Tests
             Assert.True(device.isPlaying);
             Assert.Equal(1920f / 1080f, feed.GetComponent<AspectRatioFitter>().aspectRatio, 3);
 
+            device.videoRotationAngle = 180;
             Run(Block("Activate", cam("takescreenshot,writetexture"), Server(parameter: "shot.png")));
             Assert.True(Host.FramesUntil(() => Sent("takescreenshot", "success")));
             var shot = ReadPng(Path.Combine(persistentPath, "shot.png"));
             Assert.Equal(((Color32)shot.GetPixel(5, 5)).b, WebCamTexture.DeviceColor.b);
+            Assert.Equal((1920, 1080), (shot.width, shot.height));
 
             Run(Block("SetParameter", Server("VOImage", "Canvas/Picture", "sourceimage"), cam("")),
                 Block("Activate", cam("stop")));
@@ -188,7 +190,7 @@ namespace Voyager.Tests
             Host.Frame();
             Directory.CreateDirectory(persistentPath);
             File.WriteAllText(Path.Combine(persistentPath, "profile.txt"), string.Join(System.Environment.NewLine,
-                "<profile>", "P1", "<group>", "G1", "<mod>", "M1", "U1", "card", "Board", "<invid>", "inv", "</invid>", "<infid>", "color", "</infid>", "<infval>", "red", "</infval>"));
+                "<profile>", "P1", "<group>", "G1", "<mod>", "M1", "U1", "card", "Board", "<invid>", "</invid>", "<infid>", "</infid>", "<invid>", "inv", "</invid>", "<infid>", "color", "</infid>", "<infval>", "red", "</infval>"));
 
             Run(Block("Activate", Server("VOEdImport", "Importer", "importprofiledata"), Server(parameter: "missing.txt")));
             Assert.True(Sent("importeditorprofile", "fail"));

@@ -162,7 +162,7 @@ namespace Voyager
       screenShot.SetPixels(deviceCam.GetPixels());
 
       // rotate the captured image when the camera delivers a rotated feed
-      if (deviceCam.videoRotationAngle != 0)
+      for (int turn = 0; turn < deviceCam.videoRotationAngle / 90; turn++)
         screenShot = RotateTexture(screenShot);
 
       screenShot.Apply();

@@ -106,7 +106,7 @@ namespace Voyager
 		IEnumerator ProccessProfileData()
 		{
 
-			data = data.Replace(Environment.NewLine, "&");
+			data = data.Replace("\r\n", "&").Replace("\n", "&");
 			field = data.Split('&');
 
 			for (int i = 0; i < field.Length; ++i)
@@ -175,7 +175,7 @@ namespace Voyager
 
 					case "<infval>":
 						int cont = 1;
-						while (cont < 50 && field[i + cont] != "</infval>")
+						while (cont < 50 && i + cont < field.Length && field[i + cont] != "</infval>")
 						{
 							if (!string.IsNullOrEmpty(field[i + cont]))
 							{
@@ -191,7 +191,7 @@ namespace Voyager
 							}
 							cont++;
 						}
-						if (cont == 50)
+						if (cont == 50 || i + cont >= field.Length)
 						{
 							Debug.Log("INVALID: Too many Attributes in InvID row or no </invid> tag at the end");
 							yield break;
@@ -470,19 +470,19 @@ namespace Voyager
 		{
 			invIDList = new List<string>();
 			int cont = 1;
-			while (cont < 50 && field[p_index + cont] != "</invid>")
+			while (cont < 50 && p_index + cont < field.Length && field[p_index + cont] != "</invid>")
 			{
 				invIDList.Add(field[p_index + cont]);
 				cont++;
 			}
-			if (cont == 50)
+			if (cont == 50 || p_index + cont >= field.Length)
 			{
 				Debug.Log("INVALID: Too many Attributes in InvID row or no </invid> tag at the end");
 				return 0;
 			}
 
 			// verify contents of invid
-			var storageList = new StringBuilder("InvID list: " + invIDList[0]);
+			var storageList = new StringBuilder("InvID list: " + (invIDList.Count > 0 ? invIDList[0] : string.Empty));
 			for (int i = 1; i < invIDList.Count; i++)
 			{
 				storageList.Append("; ").Append(invIDList[i]);
@@ -495,19 +495,19 @@ namespace Voyager
 		{
 			infIDList = new List<string>();
 			int cont = 1;
-			while (cont < 50 && field[p_index + cont] != "</infid>")
+			while (cont < 50 && p_index + cont < field.Length && field[p_index + cont] != "</infid>")
 			{
 				infIDList.Add(field[p_index + cont]);
 				cont++;
 			}
-			if (cont == 50)
+			if (cont == 50 || p_index + cont >= field.Length)
 			{
 				Debug.Log("INVALID: Too many Attributes in InfID row or no </infid> tag at the end");
 				return 0;
 			}
 
 			// verify contents of infid
-			var storageList = new StringBuilder("InfID list: " + infIDList[0]);
+			var storageList = new StringBuilder("InfID list: " + (infIDList.Count > 0 ? infIDList[0] : string.Empty));
 			for (int i = 1; i < infIDList.Count; i++)
 			{
 				storageList.Append("; ").Append(infIDList[i]);

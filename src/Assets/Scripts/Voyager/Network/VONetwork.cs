@@ -95,7 +95,7 @@ namespace Voyager.Network
     /// </summary>
     protected sealed override string MOActionObjectGetParameter( ParameterProfile p_profile = null, string p_password = null )
     {
-      return VONetworkGetParameter(p_profile);
+      return VONetworkGetParameter(p_profile, p_password);
     }
 
     ///////////////////////////////////////////////// PROTECTED /////////////////////////////////////////////////
@@ -165,11 +165,11 @@ namespace Voyager.Network
 
     protected int GetTimeSpan()
     {
-      DateTime cur = new DateTime( preDateTime.year, preDateTime.month, preDateTime.day,
-        preDateTime.hour, preDateTime.minute, 0);
-
-      DateTime pre = new DateTime( curDateTime.year, curDateTime.month, curDateTime.day, 
+      DateTime cur = new DateTime( curDateTime.year, curDateTime.month, curDateTime.day,
         curDateTime.hour, curDateTime.minute, 0);
+
+      DateTime pre = new DateTime( preDateTime.year, preDateTime.month, preDateTime.day, 
+        preDateTime.hour, preDateTime.minute, 0);
 
       TimeSpan ts = cur - pre;
       return (int) ts.TotalMinutes;

@@ -83,6 +83,12 @@ namespace Voyager.Network
             }
 
             DataSet imgs = p_imgDB.Set[texturesIndex];
+            if (imgs.TableCount == 0 || imgs.Table[0].Row.Count == 0)
+            {
+                DebugActionObject("INVALID: First texture table has no rows");
+                SendResultEvent("updateimagelibrary", "fail");
+                yield break;
+            }
             string cachedDB = imgs.Table[0].Row[0].usrID + "_" + imgs.Table[0].Row[0].appID + ".tex";
             if (!LoadCachedTexturesDB(cachedDB))
             {
@@ -248,7 +254,7 @@ namespace Voyager.Network
 
         private IEnumerator DownloadTexture(string p_url, string p_name)
 		{
-            eventData = new VOEventData();
+            VOEventData eventData = new VOEventData();
             eventData.eventAction = "downloadtexture";
 			float requestTime = Time.time;
             StartTimeoutControl( eventData.eventAction);
