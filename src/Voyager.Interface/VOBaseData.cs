@@ -168,7 +168,7 @@ namespace Voyager
         private bool IterateNextSet(ActionBlock p_action)
         {
             currentSet++;
-            if (currentSet == set.Count)
+            if (currentSet >= set.Count)
                 return FinishIteration("iteratesetlist", true);
 
             ActionBlock iteAction;

@@ -35,6 +35,10 @@ namespace Voyager.Tests
 
             Run(Block("RemoveElement", Db("set[main],table[people],row[;;;;age]")));
             Assert.Equal("a;u;c;i;name;Bob", Read("set[main],table[people],row"));
+
+            Run(Block("AddElement", Db("set[main],table[people],row"), Server(parameter: "a;u;c;i;age;40")),
+                Block("SetParameter", Db("set[main],table[people],row[1],infid,overwrite"), Server(parameter: "name")));
+            Assert.Equal("a;u;c;i;name;40", Read("set[main],table[people],row"));
         }
 
         [Fact]
@@ -80,6 +84,7 @@ namespace Voyager.Tests
 
             Run(Block("RemoveElement", Db("set[main],table[scores]")));
             Assert.Equal("first", Read("set[main],table"));
+            Assert.Equal("keynotfound", Read("set[main],table[1],row"));
         }
 
         [Fact]
@@ -217,6 +222,10 @@ namespace Voyager.Tests
 
             Run(Block("RemoveElement", Strings("table[1]")), Block("RemoveElement", Strings("table[colors]")));
             Assert.Equal(new[] { "-1", "-1", "0" }, new[] { ReadStrings("indexof[colors]"), ReadStrings("indexof[sizes]"), ReadStrings("indexof[shapes]") });
+
+            Run(Block("SetParameter", Strings("componentstate"), Server(parameter: "Disabled")));
+            Assert.Equal("Disabled", ReadStrings("componentstate"));
+            Assert.Equal("keynotfound", StructuredStringList.Create("shapes").GetParameter());
         }
 
         [Fact]

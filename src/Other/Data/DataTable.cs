@@ -647,10 +647,11 @@ namespace Voyager {
 					return false;
 			}
 
-			if (CheckKey(d.PrimaryKeyString) != -1) {
+			int conflict = CheckKey(d.PrimaryKeyString);
+			if (conflict != -1) {
 				if (p_overwrite) {
-					row.RemoveAt(p_row);
-					row.Add(d);
+					row[conflict] = d;
+					if (conflict != p_row) row.RemoveAt(p_row);
 					return true;
 				}
 			} else {

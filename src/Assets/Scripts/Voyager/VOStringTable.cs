@@ -83,6 +83,9 @@ namespace Voyager
           return false;
       }
 
+      if( index < 0 )
+        return false;
+
       table[index].ExecuteAction(p_action,Password);
       return true;
     }
@@ -107,7 +110,7 @@ namespace Voyager
       // ... create new table
       if ( p_action.ParmProfile.CheckParameter("table",IndexType.noindex) )
       {
-        CreateTable( p_action.GetParameter(), false );
+        return CreateTable( p_action.GetParameter(), false ) != null;
       }
 
       if( debugToConsole )
@@ -175,6 +178,7 @@ namespace Voyager
           var table = GetTable( fields.invID, containsTable );
           if(table!=null)
             table.AddValues( fields.infVal, escapeEscapes, overwrite );
+          return true;
         }
       }
       else if( p_action.Source.ParmProfile.CheckParameter("row",IndexType.text,out asString) )
@@ -188,6 +192,7 @@ namespace Voyager
             var table = GetTable( fields.invID, containsTable );
             if(table!=null)
               table.AddValues( fields.infVal, escapeEscapes, overwrite );
+            return true;
           }
         }
       }
@@ -271,6 +276,7 @@ namespace Voyager
       if( p_action.ParmProfile.CheckParameter("table",IndexType.noindex) )
       {
         table.Clear();
+        return true;
       }
 
       if( debugToConsole )

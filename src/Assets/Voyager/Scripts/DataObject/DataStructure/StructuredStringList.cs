@@ -150,6 +150,7 @@ namespace Voyager
                 {
                     field.Add(dataList[i]);
                     value.Add(dataList[i + 1]);
+                    InitializeDictionary();
                 }
             }
 
@@ -184,6 +185,11 @@ namespace Voyager
 
         protected override sealed string ActionObjectGetParameter(ParameterProfile p_profile = null, string p_password = null)
         {
+            if (p_profile == null)
+            {
+                return "keynotfound";
+            }
+
             if (p_profile.CheckParameter("field", IndexType.number, out indexValue))
             {
                 int index;

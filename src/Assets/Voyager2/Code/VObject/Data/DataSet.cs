@@ -49,7 +49,7 @@ namespace Voyager
                     return value.ToString();
                 }
 
-                return retVal;
+                return "-1";
             }
         }
         public int TableCount { get { return table.Count; } }
@@ -376,7 +376,7 @@ namespace Voyager
             }
 
             bool general = false;
-            debugToConsole = p_data.debugToConsole;
+            bool debugToConsole = p_data.debugToConsole;
 
             for (int i = 0; i < p_data.table.Count; i++)
             {
@@ -535,7 +535,10 @@ namespace Voyager
             string targetIndex;
             if (p_profile.CheckParameter("table", IndexType.number, out targetIndex))
             {
-                str.Append(table[int.Parse(targetIndex)].GetRow());
+                if (DataUtilities.ValidateIndex(table, targetIndex, out int index, debugToConsole))
+                {
+                    str.Append(table[index].GetRow());
+                }
             }
             else if (p_profile.CheckParameter("table", IndexType.noindex))
             {
@@ -578,7 +581,7 @@ namespace Voyager
                 }
                 else if (p_profile.CheckParameter("table", IndexType.number, out targetIndex))
                 {
-                    retVal = int.Parse(targetIndex);
+                    retVal = DataUtilities.ValidateIndex(table, targetIndex, out int index, debugToConsole) ? index : -1;
                 }
             }
 
