@@ -68,7 +68,7 @@ namespace Voyager.Tests
         [Fact]
         public void D2_TablesAreAddedRelayedNamedAndRemoved()
         {
-            DataBase("DB", Set("main", Table("first")));
+            var db = DataBase("DB", Set("main", Table("first")));
 
             Run(Block("AddElement", Db("set[main],table"), Server(parameter: "scores")));
             Assert.Equal("2", Read("set[main],table,count"));
@@ -85,6 +85,7 @@ namespace Voyager.Tests
             Run(Block("RemoveElement", Db("set[main],table[scores]")));
             Assert.Equal("first", Read("set[main],table"));
             Assert.Equal("keynotfound", Read("set[main],table[1],row"));
+            Assert.Equal("", db.Set[0].GetDataSetString(new ParameterProfile("table[1]")));
         }
 
         [Fact]
