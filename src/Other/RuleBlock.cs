@@ -227,7 +227,7 @@ namespace Voyager {
 			if (p_profile != null) {
 				if (p_profile.CheckParameter("eventaction")) {
 					return lastEvent.eventAction;
-				} else if (p_profile.CheckParameter("eventaparameter")) {
+				} else if (p_profile.CheckParameter(new string[] { "eventparameter", "eventaparameter" })) {
 					return lastEvent.eventParameter;
 				} else if (p_profile.CheckParameter("eventobs")) {
 					return lastEvent.eventObs;

@@ -135,6 +135,10 @@ namespace Voyager.Tests
             Run(Block("Activate", Server("VOActionNode", "Scene/Holder", "node[0]")));
 
             Assert.Equal(new[] { "kid", "sibling", "absolute", "tagged" }, new[] { kid.text, sibling.text, absolute.text, tagged.text });
+
+            Run(Block("SetParameter", Server("VOActionNode", "Scene/Holder", "node[0],action[2],target,path"), Server(parameter: "Scene/Sib")),
+                Block("Activate", Server("VOActionNode", "Scene/Holder", "node[0]")));
+            Assert.Equal("absolute", sibling.text);
         }
 
         [Fact]

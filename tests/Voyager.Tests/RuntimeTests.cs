@@ -163,6 +163,10 @@ namespace Voyager.Tests
                 Block("Activate", Move("rotate[y]"), Server(parameter: "-90")));
             Assert.Equal(new Vector3(11, 0, 5), mover.transform.position);
             Assert.Equal("0;0;0", ReadMove("rotation"));
+
+            Run(Block("SetParameter", Move("position"), Server(parameter: "1;x;3")), Block("SetParameter", Move("position"), Server(parameter: "1;2")));
+            Assert.Equal(new Vector3(11, 0, 5), mover.transform.position);
+            Assert.False(DataUtilities.StringToQuaternion("0;0;1", out _));
         }
 
         [Fact]

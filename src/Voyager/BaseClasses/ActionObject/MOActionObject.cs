@@ -872,6 +872,11 @@ namespace Voyager
             }
             catch
             {
+                eventData = new VOEventData("");
+                eventData.eventAction = "writefile";
+                eventData.eventParameter = "fail";
+                eventData.eventObs = fullPath;
+                BaseEvent.ExecuteEvent(eventData);
                 return false;
             }
         }

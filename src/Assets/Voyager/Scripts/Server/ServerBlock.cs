@@ -131,7 +131,7 @@ namespace Voyager
             {
                 if (debugToConsole)
                 {
-                    DebugActionObject(container.rootMOActionObject.GetInstanceID().ToString()
+                    DebugActionObject(container.rootMOActionObject?.GetInstanceID().ToString()
                         + "\nWARNING: Path and Server Reference are both set! Path will be used and the Server Reference will be erased\n"
                         + DebugContainer);
                 }
@@ -409,6 +409,7 @@ namespace Voyager
             {
                 if (p_action.ParmProfile.CheckParameter("path", IndexType.noindex))
                 {
+                    serverReference = null;
                     return SetPath(p_action.GetParameter());
                 }
 
@@ -624,7 +625,8 @@ namespace Voyager
 
             if (serverComponent != null && serverComponent as ITexture2D != null)
             {
-                return (serverComponent as ITexture2D).GetTexture(p_profile);
+                UpdateParameterProfile();
+                return (serverComponent as ITexture2D).GetTexture(p_profile ?? ParmProfile);
             }
             return null;
         }

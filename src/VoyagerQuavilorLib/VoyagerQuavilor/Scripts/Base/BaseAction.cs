@@ -133,7 +133,8 @@ namespace Voyager
 
             byte[] _bytes = File.ReadAllBytes(_fileName);
             Texture2D _texture = new Texture2D(2, 2);
-            _texture.LoadImage(_bytes);
+            if (!_texture.LoadImage(_bytes))
+                return null;
 
             if (p_debug == true) VOApplication.DebugMessage("Image file deserialized from:\n" + _fileName);
 
@@ -487,6 +488,7 @@ namespace Voyager
                 }
                 catch {
                     VOApplication.DebugMessage("Parameters should be numeric (" + p_sequence + ")");
+                    return false;
                 }
             }
             else if (_sequence.Count == 1)
@@ -498,8 +500,11 @@ namespace Voyager
                 }
                 catch {
                     VOApplication.DebugMessage("Parameters should be numeric (" + p_sequence + ")");
+                    return false;
                 }
             }
+            else
+                return false;
 
             p_vector = vector;
             return true;
@@ -523,10 +528,11 @@ namespace Voyager
                 }
                 catch {
                     VOApplication.DebugMessage("Parameters should be numeric (" + p_sequence + ")");
+                    return false;
                 }
             }
 
-            return true;
+            return _sequence.Count >= 4;
         }
 
         // Uses Culture info (needed to view Exported Html - Web Builds)
