@@ -128,6 +128,7 @@ namespace Voyager
                     if (debugToConsole) DebugActionObject("INVALID: Action Source Server has no 'Camera' component");
                     return false;
                 }
+                UpdateGrid();
                 return true;
             }
 
@@ -222,8 +223,8 @@ namespace Voyager
                     gridScale = frustumHeight / gridsNumber;
                 else if (gridsBy == GridsBy.width && gridsNumber != 0)
                     gridScale = frustumWidth / gridsNumber;
-                else if (gridsBy == GridsBy.highest)
-                    gridScale = frustumHeight > frustumWidth ? frustumHeight : frustumWidth;
+                else if (gridsBy == GridsBy.highest && gridsNumber != 0)
+                    gridScale = (frustumHeight > frustumWidth ? frustumHeight : frustumWidth) / gridsNumber;
             }
             else
                 gridScale = 1.0f;
@@ -384,6 +385,7 @@ namespace Voyager
 
             if (animate)
             {
+                rotVector = new Vector3((rotVector.x % 360f + 360f) % 360f, (rotVector.y % 360f + 360f) % 360f, (rotVector.z % 360f + 360f) % 360f);
                 if (!animatingRot)
                 {
                     duration = p_duration;
@@ -446,7 +448,7 @@ namespace Voyager
                 if (ruleComp == null || !ruleComp.EvaluateRule(ruleNode)) return false;
             }
 
-            if (preserveChildrenScale)
+            if (preserveChildrenScale && !animatingScl)
             {
                 UnparentChildren();
             }
@@ -499,7 +501,7 @@ namespace Voyager
 
             if (GridPivotPosition(p_action.GetParameter(), out posVector))
             {
-                localPos = true;
+                localPos = false;
                 return SetPosition(animate, DataUtilities.ToSingle(dur));
             }
 
@@ -517,7 +519,7 @@ namespace Voyager
                 {
                     DebugActionObject("Translate To Grid Center: " + posVector.ToString());
                 }
-                localPos = true;
+                localPos = false;
                 return SetPosition(animate, DataUtilities.ToSingle(dur));
             }
 
@@ -768,7 +770,7 @@ namespace Voyager
             if (p_profile != null)
             {
                 if (p_profile.CheckParameter("gridsize")) return gridScale + ";" + gridScale + ";" + gridScale;
-                if (p_profile.CheckParameter("parent")) return transform.parent.gameObject.name;
+                if (p_profile.CheckParameter("parent")) return transform.parent != null ? transform.parent.gameObject.name : string.Empty;
                 if (p_profile.CheckParameter("rotation"))
                 {
                     if (p_profile.CheckParameter("local"))
@@ -846,13 +848,13 @@ namespace Voyager
         public string DebugGrid()
         {
             StringBuilder sb = new StringBuilder("Grid Control (");
-            if (gridController == null) sb.Append("none").Append(")\n");
+            if (gridController == null) return sb.Append("none").Append(")\n").ToString();
             else sb.Append(gridController.name).Append(")\n");
             if(renderCam == null)
                 sb.Append("Render Camera is null!").Append("\n");
             else
             {
-                sb.Append("Render Camera: ").Append(gridController.RenderCamAcc.name).Append("\n");
+                sb.Append("Render Camera: ").Append(renderCam.name).Append("\n");
                 sb.Append("Camera position: ").Append(renderCam.transform.position).Append("\n");
             }
             sb.Append("Grids distance: ").Append(gridController.GridsDistanceAcc).Append("\n");

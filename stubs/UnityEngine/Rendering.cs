@@ -109,6 +109,7 @@ namespace UnityEngine.Playables
     {
         internal PlayableDirector director;
         public Playable GetRootPlayable(int index) => new Playable { graph = this };
+        public bool IsValid() => director != null && director.Playing;
     }
 
     public static class PlayableExtensions

@@ -40,6 +40,8 @@ namespace Voyager.Tests
                 Block("Activate", App("takescreenshot"), Server(parameter: "shot.png")));
 
             Assert.Equal(0.5f, Time.timeScale);
+            Host.BuildScene(() => Add<VOApplication>(new GameObject("Second"), "{\"mainTimeScale\":2}"));
+            Assert.Equal(0.5f, Time.timeScale);
             Assert.Equal(new[] { "https://example.org/" }, Host.OpenedUrls);
             Assert.Equal(new[] { "3" }, Host.LoadedScenes);
             Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
@@ -183,27 +185,41 @@ namespace Voyager.Tests
             Host.Frames(120, 0.05f);
             Assert.Equal(new Vector3(20, 0, 0), mover.transform.position);
             Assert.Equal("False", ReadMove("scriptactive"));
+
+            Run(Block("SetParameter", Move("rotation,animate,duration[0.2]"), Server(parameter: "0;-90;0")));
+            Host.Frames(120, 0.05f);
+            Assert.Equal(("False", 270f), (ReadMove("scriptactive"), (float)System.Math.Round(mover.transform.eulerAngles.y, 2)));
+
+            var child = Child(mover.gameObject, "Child");
+            Run(Block("SetParameter", Move("scale,animate,preservechildren,duration[0.2]"), Server(parameter: "2")),
+                Block("SetParameter", Move("scale,animate,preservechildren,duration[0.2]"), Server(parameter: "2")));
+            Host.Frames(120, 0.05f);
+            Assert.Same(mover.transform, child.transform.parent);
         }
 
         [Fact]
         public void R4_GridPlacesAndSizesFromTheCameraView()
         {
             var mover = Mover();
-            Host.BuildScene(() => new GameObject("Cam").AddComponent<Camera>());
+            Host.BuildScene(() => Add<VOTransformController>(new GameObject("Cam", typeof(Camera))));
 
-            Run(Block("SetParameter", Move("rendercamera"), Server(parameter: "Cam")),
-                Block("SetParameter", Move("gridsorigin"), Server(parameter: "lowerleft")),
+            Run(Block("SetParameter", Move("gridsorigin"), Server(parameter: "lowerleft")),
                 Block("SetParameter", Move("gridsby"), Server(parameter: "height")),
                 Block("SetParameter", Move("gridsdistance"), Server(parameter: "10")),
-                Block("SetParameter", Move("gridsnumber"), Server(parameter: "2")));
+                Block("SetParameter", Move("gridsnumber"), Server(parameter: "2")),
+                Block("SetParameter", Move("rendercamera"), Server(parameter: "Cam")));
             float height = 2f * 10f * Mathf.Tan(30f * Mathf.Deg2Rad), width = height * 1920f / 1080f, cell = height / 2f;
             Assert.Equal(cell, float.Parse(ReadMove("gridsize").Split(';')[0]), 3);
 
             Run(Block("Activate", Move("translatetogridcenter"), Server(parameter: "1;1;0")),
                 Block("Activate", Move("scaletogrid"), Server(parameter: "1")));
             var expected = new Vector3(-width / 2f + cell * 1.5f, -height / 2f + cell * 1.5f, 10f + cell / 2f);
-            Assert.True(Vector3.Distance(expected, mover.transform.localPosition) < 1e-3f, mover.transform.localPosition.ToString());
+            Assert.True(Vector3.Distance(expected, mover.transform.position) < 1e-3f, mover.transform.position.ToString());
             Assert.Equal(cell, mover.transform.localScale.x, 3);
+
+            Run(Block("SetParameter", Move("gridsby"), Server(parameter: "highest")));
+            Assert.Equal(width / 2f, float.Parse(ReadMove("gridsize").Split(';')[0]), 3);
+            Assert.Equal("", Get(ObjectType.VOTransformController, "Cam", "parent"));
         }
 
         [Fact]
@@ -267,7 +283,9 @@ namespace Voyager.Tests
         public void R7_AnimatorIsDriven()
         {
             Animator animator = null;
-            Host.BuildScene(() => animator = Add<VOAnimator>(new GameObject("Anim")).GetComponent<Animator>());
+            UnityEngine.Playables.PlayableDirector director = null;
+            Host.BuildScene(() => animator = Add<VOAnimator>(new GameObject("Anim", typeof(UnityEngine.Playables.PlayableDirector))).GetComponent<Animator>());
+            director = animator.GetComponent<UnityEngine.Playables.PlayableDirector>();
             Host.Frame();
             string anim(string p) => Server("VOAnimator", "Anim", p);
             Assert.True(animator.enabled);
@@ -287,7 +305,11 @@ namespace Voyager.Tests
             Assert.Equal(new[] { "True", "False" }, new[] { Get(ObjectType.VOAnimator, "Anim", "currentstate[Idle]"), Get(ObjectType.VOAnimator, "Anim", "currentstate[Run]") });
 
             Run(Block("Activate", anim("stop")));
-            Assert.False(animator.enabled);
+            Assert.False(animator.enabled || director.Playing);
+            Run(Block("Activate", anim("start")));
+            Assert.True(animator.enabled && director.Playing);
+            Assert.Equal("", animator.GetComponent<VOAnimator>().GetParameter());
+            Run(Block("Activate", anim("stop")));
             Run(Block("SetParameter", anim("componentstate"), Server(parameter: "Enabled")));
             Assert.True(animator.enabled);
         }

@@ -46,7 +46,7 @@ namespace Voyager
 			else 
 			if (p_action.ParmProfile.CheckParameter("pause")) 
 			{
-				if (timelineDirector != null)
+				if (timelineDirector != null && timelineDirector.playableGraph.IsValid())
 					timelineDirector.playableGraph.GetRootPlayable(0).SetSpeed(0);
 				if (animatorComp != null)
 					animatorComp.speed = 0;
@@ -56,9 +56,15 @@ namespace Voyager
 			if (p_action.ParmProfile.CheckParameter("start"))
 			{
 				if (timelineDirector != null)
+				{
+					timelineDirector.Play();
 					timelineDirector.playableGraph.GetRootPlayable(0).SetSpeed(1);
+				}
 				if (animatorComp != null)
+				{
+					animatorComp.enabled = true;
 					animatorComp.speed = 1;
+				}
 				return true;
 			}
 
@@ -110,7 +116,7 @@ namespace Voyager
 		// Returns whether the animator is currently in the given state
 		protected sealed override string MOActionObjectGetParameter(ParameterProfile p_profile = null, string p_password = null)
 		{
-			if (p_profile.CheckParameter("currentstate", IndexType.text, out string state)) {
+			if (p_profile != null && p_profile.CheckParameter("currentstate", IndexType.text, out string state)) {
 				return GetCurrentState(state).ToString();
 			}
 

@@ -79,6 +79,7 @@ namespace Voyager
 			{
 				if (debugToConsole) DebugMessage("INVALID: Only 1 VOApplication Component is allowed. Destroying gameobject");
 				Destroy(gameObject);
+				return;
 			}
 			else
 				appSingleton = this;
@@ -130,7 +131,10 @@ namespace Voyager
 				StartCoroutine("QuitApplication");
 			else 
 			if (p_action.ParmProfile.CheckParameter("timescale"))
-				Time.timeScale = float.Parse(p_action.GetParameter(null));
+			{
+				if (!DataUtilities.ToSingle(p_action.GetParameter(null), out float l_timeScale)) return false;
+				Time.timeScale = l_timeScale;
+			}
 			else
 			if (p_action.ParmProfile.CheckParameter("openurl"))
 				OpenURL(p_action.GetParameter(null));
