@@ -69,6 +69,12 @@ namespace Voyager.Tests
 
             Run(Block("Activate", Board("unparent")));
             Assert.Null(GameObject.Find("Board").transform.parent);
+
+            Host.BuildScene(() => { var shelf = new GameObject("Shelf"); Child(shelf, "Slot"); Add<VOInstance>(shelf); });
+            Run(Block("AddElement", Server("VOInstance", "Shelf", "prefabpath[Templates],prefabname[Card],parent[Slot]"), Server(parameter: "card9")),
+                Block("RemoveElement", Server("VOInstance", "Shelf", "childinorder"), Server(parameter: "5")));
+            Assert.NotNull(GameObject.Find("Shelf/Slot/card9"));
+            Assert.Equal("1", Get(ObjectType.VOInstance, "Shelf", "childcount"));
         }
 
         static string Module(string id, string parent, params string[] extra) => Set(id, Table("hierarchy", "a;u;m;stgmod;id;" + id, "a;u;m;stgmod;template;CardTemplate",
@@ -129,10 +135,11 @@ namespace Voyager.Tests
             Run(Block("Activate", Server("VOHierarchy", "Hierarchy", "buildhierarchy")));
             Assert.True(Host.FramesUntil(() => Sent("buildhierarchy", "success")));
             Assert.Equal(3, GameObject.Find("Board").transform.childCount);
+            Child(GameObject.Find("Board"), "Label");
 
             Run(Block("Activate", Server("VOHierarchy", "Hierarchy", "destroyhierarchy"), Server("GameObject", "Board")));
 
-            Assert.Equal(0, GameObject.Find("Board").transform.childCount);
+            Assert.Equal(1, GameObject.Find("Board").transform.childCount);
         }
 
         [Fact]

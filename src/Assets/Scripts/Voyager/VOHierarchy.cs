@@ -165,6 +165,11 @@ namespace Voyager
 
         private bool DestroyDatabaseHierarchy(VODataBase p_database)
         {
+            if (p_database == null)
+            {
+                return false;
+            }
+
             // Destroy every dataset in the database
             for (int i = 0; i < p_database.Set.Count; i++)
             {
@@ -204,6 +209,7 @@ namespace Voyager
                             actionNode.ActivateBaseName("<destroyhierarchy>");
 
                             DebugActionObject("(" + templatePathName + ") destroyed.");
+                            return true;
                         }
                     }
                 }
@@ -246,7 +252,7 @@ namespace Voyager
                             DebugActionObject("INVALID: stgmod/id row not found for Module (" + hierarchyDB.Set[i].BaseName + ")");
                         }
 
-                        break;
+                        return false;
                     }
 
                     // --Get clone module ID

@@ -112,9 +112,9 @@ namespace Voyager
                 // Check for specific string filter
                 if (p_profile.CheckParameter("contain", IndexType.text, out filterText))
                 {
-                    for (int i = 0; i < childrenRoot.childCount; i++)
+                    for (int i = 0; i < (childrenRoot == null ? transform : childrenRoot).childCount; i++)
                     {
-                        if (childrenRoot.GetChild(i).name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase))
+                        if ((childrenRoot == null ? transform : childrenRoot).GetChild(i).name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase))
                         {
                             count++;
                         }
@@ -122,7 +122,7 @@ namespace Voyager
                 }
                 else
                 {
-                    count = childrenRoot.childCount;
+                    count = (childrenRoot == null ? transform : childrenRoot).childCount;
                 }
 
                 return count.ToString();
@@ -148,7 +148,7 @@ namespace Voyager
             }
             else
             {
-                workstring = (childrenRoot == null ? gameObject.name + "/" + p_parent : childrenRoot.name + "/" + p_parent);
+                workstring = (childrenRoot == null ? p_parent : childrenRoot.name + "/" + p_parent);
 
                 parentRef = transform.Find(workstring);
             }
@@ -288,7 +288,7 @@ namespace Voyager
             // Instantiate prefab
             GameObject newGO = null;
 
-            newGO = Instantiate(p_prefab, Vector3.zero, Quaternion.identity);
+            newGO = Instantiate(p_prefab, p_position, p_rotation);
 
             // Name instantiated gameobject
             if (!String.IsNullOrEmpty(p_name))
@@ -389,7 +389,7 @@ namespace Voyager
         {
             int childIndex;
 
-            if (Int32.TryParse(p_action.GetParameter(), out childIndex))
+            if (Int32.TryParse(p_action.GetParameter(), out childIndex) && childIndex >= 0 && childIndex < (childrenRoot == null ? transform : childrenRoot).childCount)
             {
                 Transform desTrans = (childrenRoot == null ? transform : childrenRoot).GetChild(childIndex);
 
