@@ -182,7 +182,7 @@ namespace UnityEngine
         public bool isFrontFacing { get; internal set; }
     }
 
-    // One stand-in device, giving frames of a flat colour at the asked size.
+    // One stand-in device, giving frames of a flat colour at the asked size, turned by the angle the host sets.
     public class WebCamTexture : Texture
     {
         public static Color32 DeviceColor = new Color32(40, 120, 200, 255);
