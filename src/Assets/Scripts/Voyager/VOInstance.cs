@@ -106,15 +106,16 @@ namespace Voyager
             if (p_profile != null && p_profile.CheckParameter("childcount"))
             {
                 int count = 0;
+                Transform root = (childrenRoot == null ? transform : childrenRoot);
 
                 string filterText;
 
                 // Check for specific string filter
                 if (p_profile.CheckParameter("contain", IndexType.text, out filterText))
                 {
-                    for (int i = 0; i < (childrenRoot == null ? transform : childrenRoot).childCount; i++)
+                    for (int i = 0; i < root.childCount; i++)
                     {
-                        if ((childrenRoot == null ? transform : childrenRoot).GetChild(i).name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase))
+                        if (root.GetChild(i).name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase))
                         {
                             count++;
                         }
@@ -122,7 +123,7 @@ namespace Voyager
                 }
                 else
                 {
-                    count = (childrenRoot == null ? transform : childrenRoot).childCount;
+                    count = root.childCount;
                 }
 
                 return count.ToString();
