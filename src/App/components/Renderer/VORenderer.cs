@@ -93,7 +93,7 @@ namespace Voyager
                         if (texture == null)
                         {
                             // If we dont find it in assetbundles try to load from file
-                            texture = TextureUtilities.GetTetxureFromFile(imageName, debugToConsole);
+                            texture = TextureUtilities.GetTextureFromFile(imageName, debugToConsole);
 
                             // If we still haven't found the image fail to set
                             if (texture == null)

@@ -63,7 +63,7 @@ namespace Voyager
         rule[i].ChangeEventRegistryState(false);
     }
 
-    public void SetAllRulesEventRegistrarion( bool p_state )
+    public void SetAllRulesEventRegistration( bool p_state )
     {
       for( int i=0; i < rule.Count; i++ )
         rule[i].ChangeEventRegistryState(p_state);
@@ -108,7 +108,6 @@ namespace Voyager
       }
       else
       {
-        p_action.GetParameter();
         result = ValidateVariableLock( p_action.GetParameter() );
       }
 

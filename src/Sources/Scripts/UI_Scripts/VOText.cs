@@ -445,7 +445,7 @@ namespace Voyager
         {
             if (p_profile != null && p_profile.CheckParameter("text") && GetTextValue != null)
             {
-                return DataUtilities.ProccessString(GetTextValue());
+                return DataUtilities.ProcessString(GetTextValue());
             }
 
             return null;

@@ -33,7 +33,7 @@ namespace Voyager
 
         #endregion
 
-        #region Public Aacessors
+        #region Public Accessors
 
         //Property for password field
         public string Password => password;
@@ -340,9 +340,9 @@ namespace Voyager
             bool result = MOActionObjectSetParameter(p_action);
 
             if (!(result && p_action.ParmProfile.Count > 1) && p_action.ParmProfile.CheckParameter("componentstate") &&
-                DataUtilities.EnumParameter(p_action.GetParameter(), out ObjectState carouselCommand))
+                DataUtilities.EnumParameter(p_action.GetParameter(), out ObjectState newState))
             {
-                UpdateComponentState(carouselCommand);
+                UpdateComponentState(newState);
                 return true;
             }
 
@@ -418,7 +418,7 @@ namespace Voyager
 
             if (p_action.Source.ServerType == ObjectType.VODataBase)
             {
-                DataTable table = p_action.Source.GetDataTable() as DataTable;
+                DataTable table = p_action.Source.GetDataTable();
                 if (table != null)
                 {
                     return SetVariableList(table.GetRow());
@@ -433,17 +433,17 @@ namespace Voyager
             if (p_sequence != null)
             {
                 var list = DataUtilities.Split(p_sequence, false);
-                int carets = list.Count;
+                int count = list.Count;
 
-                if ((float) carets % 2 != 0)
+                if (count % 2 != 0)
                 {
                     DebugActionObject(
-                        $"INVALID: Number of elements ({carets.ToString()}) in list ({p_sequence}) must be multiple of 2");
+                        $"INVALID: Number of elements ({count.ToString()}) in list ({p_sequence}) must be multiple of 2");
                     return false;
                 }
                 else
                 {
-                    for (int i = 0; i < carets; i += 2)
+                    for (int i = 0; i < count; i += 2)
                     {
                         SetVariable(list[i], list[i + 1]);
                     }
@@ -466,7 +466,7 @@ namespace Voyager
 
             if (p_action.Source.ServerType == ObjectType.VODataBase)
             {
-                DataTable table = p_action.Source.GetDataTable() as DataTable;
+                DataTable table = p_action.Source.GetDataTable();
                 if (table != null)
                 {
                     for (int i = 0; i < table.RowCount; i++)
@@ -799,7 +799,7 @@ namespace Voyager
                 }
             }
 
-            return DataUtilities.ProccessString(result);
+            return DataUtilities.ProcessString(result);
         }
 
         string UntagVariableTag(string p_variable, string p_fullTag, string p_source)
@@ -949,7 +949,7 @@ namespace Voyager
         }
         #endregion
 
-        #region HeirarchyManaging
+        #region Hierarchy Managing
 
         bool SetTag(string p_tag)
         {

@@ -170,7 +170,7 @@ namespace Voyager
             {
                 if ((object)container.rootMOActionObject != null)
                 {
-                    untaggedPath = ((IVariable)container.rootMOActionObject).UntagVariables(path);
+                    untaggedPath = container.rootMOActionObject.UntagVariables(path);
                 }
                 else
                 {
@@ -213,7 +213,7 @@ namespace Voyager
             //Untag the variables in the MOActionObject
             else if (container.rootMOActionObject != null)
             {
-                untaggedParameter = ((IVariable)container.rootMOActionObject).UntagVariables(parameter);
+                untaggedParameter = container.rootMOActionObject.UntagVariables(parameter);
             }
             return true;
         }
@@ -225,7 +225,7 @@ namespace Voyager
             {
                 return (serverComponent as IVariable)?.UntagVariables(p_string);
             }
-            return (container.rootMOActionObject != null) ? ((IVariable)container.rootMOActionObject).UntagVariables(p_string) : p_string;
+            return (container.rootMOActionObject != null) ? container.rootMOActionObject.UntagVariables(p_string) : p_string;
         }
 
         public void UpdateServer(Container p_container)
@@ -281,7 +281,7 @@ namespace Voyager
             componentType = null;
             string strType = "Voyager." + typeStr;
             try//to find the type
-            { componentType = Type.GetType(strType.ToString()); }
+            { componentType = Type.GetType(strType); }
             catch { }
 
             if(componentType == null)
@@ -289,7 +289,7 @@ namespace Voyager
                 try//to find the type
                 {
                     strType = "Voyager.Network." + typeStr;
-                    componentType = Type.GetType(strType.ToString());
+                    componentType = Type.GetType(strType);
                 }
                 catch { }
             }
@@ -297,12 +297,12 @@ namespace Voyager
             //Find the component on the server gameObject
             if (componentType != null && ServerReferenceGO != null)
             {
-                Component[] srvrComponents = ServerReferenceGO.GetComponents(typeof(Component));
-                for (int i = 0; i < srvrComponents.Length; ++i)
+                Component[] serverComponents = ServerReferenceGO.GetComponents(typeof(Component));
+                for (int i = 0; i < serverComponents.Length; ++i)
                 {
-                    if (componentType.IsAssignableFrom(srvrComponents[i].GetType()))
+                    if (componentType.IsAssignableFrom(serverComponents[i].GetType()))
                     {
-                        serverComponent = srvrComponents[i] as IActionServer;
+                        serverComponent = serverComponents[i] as IActionServer;
                         break;
                     }
                 }
@@ -511,7 +511,7 @@ namespace Voyager
                 }
             }
 
-            return DataUtilities.ProccessString(val);
+            return DataUtilities.ProcessString(val);
             
         }
 

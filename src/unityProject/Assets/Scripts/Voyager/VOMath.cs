@@ -100,7 +100,7 @@ namespace Voyager
                 }
                 else if (p_profile.CheckParameter("sessiontoken"))
                 {
-                    return DataUtilities.SessiontToken();
+                    return DataUtilities.SessionToken();
                 }
                 else if (p_profile.CheckParameter("interpolation"))
                 {

@@ -617,7 +617,7 @@ namespace Voyager
         }
 
         // Remove White Spaces \ / and return carry to text page
-        public static string ProccessString(string p_parameter)
+        public static string ProcessString(string p_parameter)
         {
             if (p_parameter == null)
                 return null;
@@ -842,7 +842,7 @@ namespace Voyager
         }
 
         // Returns a 5 digits (10000-99999) random number (useful for session token)
-        public static string SessiontToken()
+        public static string SessionToken()
         {
             using (var _rng = System.Security.Cryptography.RandomNumberGenerator.Create())
             {

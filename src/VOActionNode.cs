@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Ur = Voyager.DataUtilities;
 
 namespace Voyager
 {
@@ -50,7 +49,7 @@ namespace Voyager
         //---------------------
         public void ProcessMessage(ActionBlock p_action)
         {
-            ((IActionServer)this).ExecuteAction(p_action, string.Empty);
+            ExecuteAction(p_action, string.Empty);
         }
 
         // VOActionObject Functions:
@@ -115,7 +114,7 @@ namespace Voyager
             if (node.ValidateIndex(p_node, debugToConsole)) {
                 if (node[p_node].nodeType == ActionList.NodeType.multiframe) {
                     if (debugToConsole) DebugActionObject($"Activate Multiframe Node[{p_node.ToString()}]", null);
-                    StartCoroutine(ProccessNodeMultiFrame(p_node));
+                    StartCoroutine(ProcessNodeMultiFrame(p_node));
                 } // Node Type Singleframe
                 else {
                     if (debugToConsole) DebugActionObject($"Activate Singleframe Node[{p_node.ToString()}]", null);
@@ -129,7 +128,7 @@ namespace Voyager
         }
 
         // Action Multi-Frame Node Coroutine
-        IEnumerator ProccessNodeMultiFrame(int p_node)
+        IEnumerator ProcessNodeMultiFrame(int p_node)
         {
             for (int i = 0; i < node[p_node].action.Count; i++)
             {

@@ -110,7 +110,7 @@ namespace Voyager
         {
             string _dummy;
             this.CheckParameter(p_name, IndexType.text, out _dummy);
-            return (_dummy == null) ? false : true;
+            return _dummy != null;
         }
         public bool CheckParameter(string[] p_names)
         {

@@ -62,7 +62,7 @@ namespace Voyager
         /// <param name="p_name"></param>
         /// <param name="p_debug">debug flags enables Cosole debug messages</param>
         /// <returns></returns>
-        public static Texture2D GetTetxureFromFile(string p_name, bool p_debug = false)
+        public static Texture2D GetTextureFromFile(string p_name, bool p_debug = false)
         {
             Texture2D result = BaseAction.DeSerializeTexture(p_name, false);
 

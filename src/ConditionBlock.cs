@@ -43,15 +43,15 @@ namespace Voyager
                 return true;
             }
 
-            string a = (leftValue.ServerType == ObjectType.GameObject && leftValue.GetGameObject(null) == null) ? "null" : leftValue.GetParameter(null);
+            string left = (leftValue.ServerType == ObjectType.GameObject && leftValue.GetGameObject(null) == null) ? "null" : leftValue.GetParameter(null);
             GameObject rightObject = (rightValue.ServerType == ObjectType.GameObject) ? rightValue.GetGameObject(null) : null;
-            string b = (rightValue.ServerType == ObjectType.GameObject) ? (rightObject == null ? "null" : rightObject.name.ToString()) : rightValue.GetParameter(null);
-            bool retVal = DataUtilities.EvaluateExpression(a, relation, b);
+            string right = (rightValue.ServerType == ObjectType.GameObject) ? (rightObject == null ? "null" : rightObject.name) : rightValue.GetParameter(null);
+            bool retVal = DataUtilities.EvaluateExpression(left, relation, right);
 
             if (debugToConsole)
             {
                 StringBuilder newStr = new StringBuilder();
-                newStr.Append("(").Append(a).Append(") ").Append(relation).Append(" (").Append(b).Append(") = ").Append(retVal).Append("\n");
+                newStr.Append("(").Append(left).Append(") ").Append(relation).Append(" (").Append(right).Append(") = ").Append(retVal).Append("\n");
                 DebugActionObject(newStr.ToString());
             }
 
