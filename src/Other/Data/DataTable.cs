@@ -311,13 +311,13 @@ namespace Voyager {
 
 		private bool PasteAllRows(ActionBlock p_action) {
 			DataTable source = p_action.Source.GetDataTable(p_action.Source.ParmProfile);
-			DataTable t = source != null ? (DataTable)source.MemberwiseClone() : null;
+			DataTable copy = source != null ? (DataTable)source.MemberwiseClone() : null;
 
-			if (t != null) {
-				bool p_overwrite = p_action.ParmProfile.CheckParameter("overwrite");
+			if (copy != null) {
+				bool overwrite = p_action.ParmProfile.CheckParameter("overwrite");
 				string mask;
 				p_action.ParmProfile.CheckParameter("mask", IndexType.text, out mask);
-				return PasteAllRows(t, p_overwrite, mask) != null;
+				return PasteAllRows(copy, overwrite, mask) != null;
 			}
 			return false;
 		}
@@ -325,18 +325,18 @@ namespace Voyager {
 		public DataTable PasteAllRows(DataTable p_table, bool p_overwrite = false, string p_mask = "") {
 			debugToConsole = p_table.debugToConsole;
 			for (int i = 0; i < p_table.row.Count; i++) {
-				int ii = CheckKey(p_table.row[i].PrimaryKeyString, p_mask);
-				if (ii == -1) {
+				int rowIndex = CheckKey(p_table.row[i].PrimaryKeyString, p_mask);
+				if (rowIndex == -1) {
 					AddRow(p_table.row[i].appID, p_table.row[i].usrID, p_table.row[i].chaID, p_table.row[i].invID, p_table.row[i].infID, p_table.row[i].infVal);
 				} else if (p_overwrite) {
-					RowFields r = row[ii];
+					RowFields r = row[rowIndex];
 					r.appID = p_table.row[i].appID;
 					r.usrID = p_table.row[i].usrID;
 					r.chaID = p_table.row[i].chaID;
 					r.invID = p_table.row[i].invID;
 					r.infID = p_table.row[i].infID;
 					r.infVal = p_table.row[i].infVal;
-					row[ii] = r;
+					row[rowIndex] = r;
 				}
 			}
 

@@ -12,17 +12,15 @@ namespace Voyager
         protected sealed override bool MOActionObjectRemoveElement(ActionBlock p_action)
         {
             if (p_action.ParmProfile.CheckParameter("allkeys")) { PlayerPrefs.DeleteAll(); return true; }
-            if (p_action.ParmProfile.CheckParameter("key")) return DeleteKey((p_action.GetParameter()));
+            if (p_action.ParmProfile.CheckParameter("key")) return DeleteKey(p_action.GetParameter());
             DebugActionObject("INVALID: Action Target parameters");
             return false;
         }
         protected sealed override bool MOActionObjectSetParameter(ActionBlock p_action)
         {
-            if (p_action.ParmProfile.CheckParameter("key", IndexType.text, out string p_key))
+            if (p_action.ParmProfile.CheckParameter("key", IndexType.text, out string key))
             {
-                string parameter = p_key;
-                string value = p_action.GetParameter();
-                SetPlayerPrefsParameter(parameter, value);
+                SetPlayerPrefsParameter(key, p_action.GetParameter());
                 return true;
             }
             DebugActionObject("INVALID: Action Target parameters");
@@ -32,9 +30,9 @@ namespace Voyager
         {
             if (p_profile != null)
             {
-                if (p_profile.CheckParameter("key", IndexType.text, out string r_key))
+                if (p_profile.CheckParameter("key", IndexType.text, out string key))
                 {
-                    return GetPlayerPrefsParameter(r_key);
+                    return GetPlayerPrefsParameter(key);
                 }
                 DebugActionObject("INVALID: Parameter Profile");
             }

@@ -375,7 +375,7 @@ namespace Voyager
                 return false;
             }
 
-            bool general = false;
+            bool anyCopied = false;
             bool debugToConsole = p_data.debugToConsole;
 
             for (int i = 0; i < p_data.table.Count; i++)
@@ -383,16 +383,16 @@ namespace Voyager
                 // only writes if the table was copied succesfully
                 if (PasteDataTable(p_data.table[i], p_overwrite, p_mask) != null)
                 {
-                    general = true;
+                    anyCopied = true;
                 }
             }
 
-            if ((general == false) && debugToConsole)
+            if (!anyCopied && debugToConsole)
             {
                 DebugActionObject("No Tables were copied.");
             }
 
-            return general;
+            return anyCopied;
         }
 
         private bool DeleteDataTable(ActionBlock p_action)

@@ -21,11 +21,11 @@ namespace Voyager
                 if (string.IsNullOrEmpty(val))
                     val = "0";
                 int parsedVal;
-                if (int.TryParse(val, out parsedVal) == true)
+                if (int.TryParse(val, out parsedVal))
                     return parsedVal;
                 else
                 {
-                    if (debugToConsole == true)
+                    if (debugToConsole)
                         DebugActionObject("INVALID: Default Set value is not a number (" + val + "). Will be treated as 0");
                     return 0;
                 }
@@ -52,30 +52,30 @@ namespace Voyager
         }
         protected sealed override bool BaseDataActivate(ActionBlock p_action)
         {
-            if (p_action.ParmProfile.CheckParameter(new string[] { "clear" }) && !p_action.ParmProfile.CheckParameter(new string[] { "set" }))
+            if (p_action.ParmProfile.CheckParameter("clear") && !p_action.ParmProfile.CheckParameter("set"))
             {
                 Clear();
                 return true;
             }
-            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratesetlist" }))
+            if (p_action.ParmProfile.CheckParameter("iteratesetlist"))
                 return IterateSetList(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratenextset" }))
+            if (p_action.ParmProfile.CheckParameter("iteratenextset"))
                 return IterateNextSet(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratetablelist" }))
+            if (p_action.ParmProfile.CheckParameter("iteratetablelist"))
                 return IterateTableList(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "iteratenexttable" }))
+            if (p_action.ParmProfile.CheckParameter("iteratenexttable"))
                 return IterateNextTable(p_action);
-            if (RelayToDataSet(p_action) == true)
+            if (RelayToDataSet(p_action))
                 return true;
             #region Paste
-            if (p_action.ParmProfile.CheckParameter(new string[] { "pastedataset" }))
+            if (p_action.ParmProfile.CheckParameter("pastedataset"))
                 return PasteDataSet(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "pastedatabase" }))
+            if (p_action.ParmProfile.CheckParameter("pastedatabase"))
                 return PasteDatabase(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "pasterowsequence" }))
+            if (p_action.ParmProfile.CheckParameter("pasterowsequence"))
                 return PasteRowSequence(p_action);
             #endregion
-            if (debugToConsole == true)
+            if (debugToConsole)
                 DebugActionObject("INVALID: Action Target Parameter", p_action);
             return false;
         }
@@ -83,45 +83,45 @@ namespace Voyager
         protected sealed override bool BaseDataSetParameter(ActionBlock p_action) { return RelayToDataSet(p_action); }
         protected sealed override bool BaseDataAddElement(ActionBlock p_action)
         {
-            if (p_action.ParmProfile.CheckParameter(new string[] { "table" }))
+            if (p_action.ParmProfile.CheckParameter("table"))
                 return RelayToDataSet(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.noindex))
+            if (p_action.ParmProfile.CheckParameter("set", IndexType.noindex))
                 return AddDataSet(p_action);
-            if (debugToConsole == true)
+            if (debugToConsole)
                 DebugActionObject("INVALID: Action Target Parameter", p_action);
             return false;
         }
         protected sealed override bool BaseDataRemoveElement(ActionBlock p_action)
         {
-            if (p_action.ParmProfile.CheckParameter(new string[] { "table" }))
+            if (p_action.ParmProfile.CheckParameter("table"))
                 return RelayToDataSet(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }))
+            if (p_action.ParmProfile.CheckParameter("set"))
                 return DeleteDataSet(p_action);
-            if (debugToConsole == true)
+            if (debugToConsole)
                 DebugActionObject("INVALID: Action Target Parameter", p_action);
             return false;
         }
         private bool RelayToDataSet(ActionBlock p_action)
         {
             string cPar;
-            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.number, out cPar) == true)
+            if (p_action.ParmProfile.CheckParameter("set", IndexType.number, out cPar))
             {
                 int intPar = 0;
-                if (DataUtilities.ValidateIndex(cPar, set.Count, out intPar) == true)
+                if (DataUtilities.ValidateIndex(cPar, set.Count, out intPar))
                     return set[intPar].ExecuteAction(p_action, password);
             }
-            else if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.text, out cPar) == true)
+            else if (p_action.ParmProfile.CheckParameter("set", IndexType.text, out cPar))
             {
                 int setIndex = GetDataSetIndex(cPar);
                 if (setIndex != -1)
                     return set[setIndex].ExecuteAction(p_action, password);
             }
-            else if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.noindex) == true)
+            else if (p_action.ParmProfile.CheckParameter("set", IndexType.noindex))
             {
                 bool resultOk = true;
                 for (int i = 0; i < set.Count; i++)
                 {
-                    if (set[i].ExecuteAction(p_action, password) == false)
+                    if (!set[i].ExecuteAction(p_action, password))
                         resultOk = false;
                 }
                 return resultOk;
@@ -134,14 +134,14 @@ namespace Voyager
         #region IDataSet
         private bool DeleteDataSet(ActionBlock p_action)
         {
-            return DeleteDataSet(p_action.GetParameter(), p_action.ParmProfile.CheckParameter(new string[] { "contain" }));
+            return DeleteDataSet(p_action.GetParameter(), p_action.ParmProfile.CheckParameter("contain"));
         }
         private bool DeleteDataSet(string p_name, bool p_contain)
         {
-            if (string.IsNullOrEmpty(p_name) == true)
+            if (string.IsNullOrEmpty(p_name))
                 return false;
             int setIdx;
-            if (p_contain == true)
+            if (p_contain)
             {
                 while ((setIdx = GetDataSetIndex(p_name, p_contain)) != -1)
                     DeleteDataSet(setIdx);
@@ -155,7 +155,7 @@ namespace Voyager
         }
         private bool DeleteDataSet(int p_index)
         {
-            if (DataUtilities.ValidateIndex(set, p_index, debugToConsole) == false)
+            if (!DataUtilities.ValidateIndex(set, p_index, debugToConsole))
                 return false;
             set.RemoveAt(p_index);
             return true;
@@ -183,15 +183,15 @@ namespace Voyager
         {
             if (currentTable != -1)
             {
-                if (debugToConsole == true)
+                if (debugToConsole)
                     DebugActionObject("INVALID: The Dataset is iterating Datatables!" + p_action.DebugActionBlock);
                 return false;
             }
             int setIndex = -1;
             string val;
-            if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.number, out val) == true)
+            if (p_action.ParmProfile.CheckParameter("set", IndexType.number, out val))
                 DataUtilities.ValidateIndex(set, val, out setIndex, debugToConsole);
-            else if (p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.text, out val) == true)
+            else if (p_action.ParmProfile.CheckParameter("set", IndexType.text, out val))
             {
                 setIndex = GetDataSetIndex(val);
             }
@@ -201,10 +201,10 @@ namespace Voyager
             }
             //Reset current iteration table
             currentTable = -1;
-            if (DataUtilities.ValidateIndex(set, setIndex) == true)
+            if (DataUtilities.ValidateIndex(set, setIndex))
             {
                 lastTable = set[setIndex].Table.Count;
-                if (debugToConsole == true)
+                if (debugToConsole)
                     DebugActionObject("Iterate " + lastTable.ToString() + " Tables on Set[" + setIndex.ToString() + "]");
                 return IterateNextTable(p_action);
             }
@@ -233,7 +233,7 @@ namespace Voyager
         private bool GetIterationActionBlock(ActionBlock p_action, out ActionBlock p_iteAction)
         {
             p_iteAction = null;
-            if (p_action.Source.ParmProfile.CheckParameter(new string[] { "node" }, IndexType.number) == true)
+            if (p_action.Source.ParmProfile.CheckParameter("node", IndexType.number))
             {
                 p_iteAction = ActionBlock.CreateActionBlock("Iteration Action", ActionOperation.Activate, p_action.Source, null, container);
                 return true;
@@ -244,7 +244,7 @@ namespace Voyager
         {
             eventData = new VOEventData("", "", "");
             eventData.eventAction = p_eventAction;
-            eventData.eventParameter = (p_result == true ? "success" : "fail");
+            eventData.eventParameter = (p_result ? "success" : "fail");
             eventData.eventObs = string.Empty;
             BaseEvent.ExecuteEvent(eventData);
             return true;
@@ -252,11 +252,11 @@ namespace Voyager
         public bool AddDataSet(ActionBlock p_action)
         {
             string val = p_action.GetParameter();
-            bool overwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
+            bool overwrite = p_action.ParmProfile.CheckParameter("overwrite");
             int index = GetDataSetIndex(val);
-            if ((index != -1) && (overwrite == true))
+            if ((index != -1) && (overwrite))
                 set.RemoveAt(index);
-            if ((index == -1) || (overwrite == true))
+            if ((index == -1) || (overwrite))
                 AddDataSet((DataSet)null).SetBaseName(val);
             return true;
         }
@@ -272,14 +272,14 @@ namespace Voyager
         #region PasteData
         private bool PasteRowSequence(ActionBlock p_action)
         {
-            bool overwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
-            bool escapeDA = p_action.ParmProfile.CheckParameter(new string[] { "escape&&" });
+            bool overwrite = p_action.ParmProfile.CheckParameter("overwrite");
+            bool escapeDA = p_action.ParmProfile.CheckParameter("escape&&");
             string mask;
-            p_action.ParmProfile.CheckParameter(new string[] { "mask" }, IndexType.text, out mask);
+            p_action.ParmProfile.CheckParameter("mask", IndexType.text, out mask);
             string keyword;
-            p_action.ParmProfile.CheckParameter(new string[] { "set" }, IndexType.text, out keyword);
+            p_action.ParmProfile.CheckParameter("set", IndexType.text, out keyword);
             string tableKeyword;
-            p_action.ParmProfile.CheckParameter(new string[] { "table" }, IndexType.text, out tableKeyword);
+            p_action.ParmProfile.CheckParameter("table", IndexType.text, out tableKeyword);
             string val = p_action.GetParameter();
             return PasteRowSequence(val, keyword, tableKeyword, overwrite, mask, escapeDA);
         }
@@ -308,17 +308,17 @@ namespace Voyager
                     .Append(rSplit[i + 5]);
                 //SET
                 string setName = string.Empty;
-                if (string.Equals(p_setName, "appID", System.StringComparison.OrdinalIgnoreCase) == true)
+                if (string.Equals(p_setName, "appID", System.StringComparison.OrdinalIgnoreCase))
                     setName = rSplit[i];
-                else if (string.Equals(p_setName, "usrID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_setName, "usrID", System.StringComparison.OrdinalIgnoreCase))
                     setName = rSplit[i + 1];
-                else if (string.Equals(p_setName, "chaID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_setName, "chaID", System.StringComparison.OrdinalIgnoreCase))
                     setName = rSplit[i + 2];
-                else if (string.Equals(p_setName, "invID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_setName, "invID", System.StringComparison.OrdinalIgnoreCase))
                     setName = rSplit[i + 3];
-                else if (string.Equals(p_setName, "infID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_setName, "infID", System.StringComparison.OrdinalIgnoreCase))
                     setName = rSplit[i + 4];
-                else if (string.Equals(p_setName, "infVal", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_setName, "infVal", System.StringComparison.OrdinalIgnoreCase))
                     setName = rSplit[i + 5];
                 else
                     setName = p_setName;
@@ -331,17 +331,17 @@ namespace Voyager
                 }
                 //TABLE
                 string tableName = string.Empty;
-                if (string.Equals(p_tableName, "appID", System.StringComparison.OrdinalIgnoreCase) == true)
+                if (string.Equals(p_tableName, "appID", System.StringComparison.OrdinalIgnoreCase))
                     tableName = rSplit[i];
-                else if (string.Equals(p_tableName, "usrID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_tableName, "usrID", System.StringComparison.OrdinalIgnoreCase))
                     tableName = rSplit[i + 1];
-                else if (string.Equals(p_tableName, "chaID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_tableName, "chaID", System.StringComparison.OrdinalIgnoreCase))
                     tableName = rSplit[i + 2];
-                else if (string.Equals(p_tableName, "invID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_tableName, "invID", System.StringComparison.OrdinalIgnoreCase))
                     tableName = rSplit[i + 3];
-                else if (string.Equals(p_tableName, "infID", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_tableName, "infID", System.StringComparison.OrdinalIgnoreCase))
                     tableName = rSplit[i + 4];
-                else if (string.Equals(p_tableName, "infVal", System.StringComparison.OrdinalIgnoreCase) == true)
+                else if (string.Equals(p_tableName, "infVal", System.StringComparison.OrdinalIgnoreCase))
                     tableName = rSplit[i + 5];
                 else
                     tableName = p_tableName;
@@ -353,15 +353,15 @@ namespace Voyager
                     tableIdx = set[setIndex].TableCount - 1;
                 }
                 //Insert
-                set[setIndex].Table[tableIdx].PasteRow(rowSequence.ToString(), p_overwrite, p_mask); ;
+                set[setIndex].Table[tableIdx].PasteRow(rowSequence.ToString(), p_overwrite, p_mask);
             }
             return true;
         }
         private bool PasteDatabase(ActionBlock p_action)
         {
-            bool bOverwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
+            bool bOverwrite = p_action.ParmProfile.CheckParameter("overwrite");
             string parm;
-            p_action.ParmProfile.CheckParameter(new string[] { "mask" }, IndexType.text, out parm);
+            p_action.ParmProfile.CheckParameter("mask", IndexType.text, out parm);
             VODataBase db;
             if (p_action.Source.GetDataBase(out db)) return PasteAllDataSets(db, bOverwrite, parm);
             return false;
@@ -369,15 +369,15 @@ namespace Voyager
         public bool PasteDataSet(ActionBlock p_action)
         {
             DataSet set = p_action.Source.GetDataSet(p_action.Source.ParmProfile);
-            bool bOverwrite = p_action.ParmProfile.CheckParameter(new string[] { "overwrite" });
+            bool bOverwrite = p_action.ParmProfile.CheckParameter("overwrite");
             string parm;
-            p_action.ParmProfile.CheckParameter(new string[] { "mask" }, IndexType.text, out parm);
+            p_action.ParmProfile.CheckParameter("mask", IndexType.text, out parm);
             return (PasteDataSet(set, bOverwrite, parm) != null);
         }
         public DataSet PasteDataSet(DataSet p_data, bool p_overwrite = false, string p_mask = "")
         {
             DataSet newSet = new DataSet();
-            if (p_data != null && newSet.SetFromJson(p_data.ToJson()) == true)
+            if (p_data != null && newSet.SetFromJson(p_data.ToJson()))
             {
                 int setIndex = GetDataSetIndex(newSet.BaseName);
                 if (setIndex == -1)
@@ -401,7 +401,7 @@ namespace Voyager
                 if (PasteDataSet(p_setList[i], p_overwrite, p_mask) != null)
                     result = true;
             }
-            if (result == false)
+            if (!result)
                 DebugActionObject("No Sets were copied.");
             return result;
         }
@@ -409,26 +409,26 @@ namespace Voyager
         protected sealed override string BaseDataGetParameter(ParameterProfile p_profile = null, string p_password = null)
         {
             if (p_profile == null) return null;
-            if (p_profile.CheckParameter(new string[] { "iterationprogress" }))
-                return (((float)currentSet) / ((float)SetCount)).ToString();
-            if (p_profile.CheckParameter(new string[] { "tostring" }))
+            if (p_profile.CheckParameter("iterationprogress"))
+                return ((float)currentSet / SetCount).ToString();
+            if (p_profile.CheckParameter("tostring"))
                 return GetDatabaseString(p_profile);
-            if (p_profile.CheckParameter(new string[] { "set" }, IndexType.noindex))
+            if (p_profile.CheckParameter("set", IndexType.noindex))
             {
-                if (p_profile.CheckParameter(new string[] { "count" }))
+                if (p_profile.CheckParameter("count"))
                     return set.Count.ToString();
             }
-            else if ((p_profile.CheckParameter(new string[] { "set" }, IndexType.number)) ||
-                (p_profile.CheckParameter(new string[] { "set" }, IndexType.text)))
+            else if ((p_profile.CheckParameter("set", IndexType.number)) ||
+                (p_profile.CheckParameter("set", IndexType.text)))
             {
                 int setIndex;
-                if (GetDataSetIndex(p_profile, out setIndex) == true)
+                if (GetDataSetIndex(p_profile, out setIndex))
                 {
-                    if (p_profile.CheckParameter(new string[] { "datasetindex" }))
+                    if (p_profile.CheckParameter("datasetindex"))
                         return setIndex.ToString();
                     else return set[setIndex].GetParameter(p_profile);
                 }
-                else if (p_profile.CheckParameter(new string[] { "basename" }))
+                else if (p_profile.CheckParameter("basename"))
                     return BaseName;
             }
             return "keynotfound";
@@ -441,7 +441,7 @@ namespace Voyager
         public DataSet GetDataSet(ParameterProfile p_profile = null, string p_password = null)
         {
             int setIndex;
-            if (p_profile != null && GetDataSetIndex(p_profile, out setIndex) == true)
+            if (p_profile != null && GetDataSetIndex(p_profile, out setIndex))
             {
                 return GetDataSet(setIndex);
             }
@@ -449,14 +449,14 @@ namespace Voyager
         }
         public DataSet GetDataSet(int p_index)
         {
-            if (DataUtilities.ValidateIndex(set, p_index) == true)
+            if (DataUtilities.ValidateIndex(set, p_index))
                 return set[p_index];
             return null;
         }
         public DataTable GetDataTable(ParameterProfile p_profile = null, string p_password = null)
         {
             int setIndex;
-            if (p_profile != null && GetDataSetIndex(p_profile, out setIndex) == true)
+            if (p_profile != null && GetDataSetIndex(p_profile, out setIndex))
             {
                 IDataSet idSet = set[setIndex];
                 if (idSet != null)
@@ -470,15 +470,15 @@ namespace Voyager
             if (p_profile == null)
                 return false;
             int setIndex;
-            if (p_profile.CheckParameter(new string[] { "set" }) &&
-                GetDataSetIndex(p_profile, out setIndex) == true)
+            if (p_profile.CheckParameter("set") &&
+                GetDataSetIndex(p_profile, out setIndex))
             {
                 return set[setIndex].GetRow(p_profile, out p_row);
             }
             //Iterate DataSets
             for (int i = 0; i < SetCount; i++)
             {
-                if (set[i].GetRow(p_profile, out p_row) == true)
+                if (set[i].GetRow(p_profile, out p_row))
                     return true;
             }
             return false;
@@ -490,14 +490,14 @@ namespace Voyager
             if (p_profile != null)
             {
                 string cVal;
-                if (p_profile.CheckParameter(new string[] { "set" }, IndexType.text, out cVal) == true)
+                if (p_profile.CheckParameter("set", IndexType.text, out cVal))
                 {
-                    if (string.Equals(cVal, "default", System.StringComparison.OrdinalIgnoreCase) == true)
+                    if (string.Equals(cVal, "default", System.StringComparison.OrdinalIgnoreCase))
                         p_index = DefaultDataSet;
                     else
-                        p_index = GetDataSetIndex(cVal, p_profile.CheckParameter(new string[] { "contain" }));
+                        p_index = GetDataSetIndex(cVal, p_profile.CheckParameter("contain"));
                 }
-                else if (p_profile.CheckParameter(new string[] { "set" }, IndexType.number, out cVal) == true)
+                else if (p_profile.CheckParameter("set", IndexType.number, out cVal))
                     p_index = int.Parse(cVal);
             }
             if (p_index != -1 && set.Count > 0 && set.Count > p_index)
@@ -515,20 +515,20 @@ namespace Voyager
             StringBuilder sb = new StringBuilder();
             if (set.Count == 0)
                 return "keynotfound";
-            if ((p_profile.CheckParameter(new string[] { "set" }, IndexType.number)) ||
-                    (p_profile.CheckParameter(new string[] { "set" }, IndexType.text)))
+            if ((p_profile.CheckParameter("set", IndexType.number)) ||
+                    (p_profile.CheckParameter("set", IndexType.text)))
             {
                 int setIndex;
-                if (GetDataSetIndex(p_profile, out setIndex) == true)
+                if (GetDataSetIndex(p_profile, out setIndex))
                 {
-                    if (p_profile.CheckParameter(new string[] { "datasetindex" }))
+                    if (p_profile.CheckParameter("datasetindex"))
                         return setIndex.ToString();
                     else return set[setIndex].GetParameter(p_profile);
                 }
-                else if (p_profile.CheckParameter(new string[] { "basename" }))
+                else if (p_profile.CheckParameter("basename"))
                     return BaseName;
             }
-            else if (p_profile.CheckParameter(new string[] { "set" }, IndexType.noindex))
+            else if (p_profile.CheckParameter("set", IndexType.noindex))
             {
                 int i2 = 0;
                 for (int i = 0; i < set.Count; i++)
