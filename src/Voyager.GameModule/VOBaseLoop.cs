@@ -23,7 +23,7 @@ namespace Voyager
         public virtual bool SetScriptState(string p_state)
         {
             bool bPar;
-            if (bool.TryParse(p_state, out bPar) == true)
+            if (bool.TryParse(p_state, out bPar))
                 return this.SetScriptState(bPar);
             return false;
         }
@@ -54,7 +54,7 @@ namespace Voyager
         protected sealed override bool MOActionObjectSetParameter(ActionBlock p_action)
         {
             bool setBaseResult = BaseLoopSetParameter(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "scriptactive" }) == true)
+            if (p_action.ParmProfile.CheckParameter("scriptactive"))
                 return SetScriptState(p_action.GetParameter());
             return setBaseResult;
         }
@@ -62,7 +62,7 @@ namespace Voyager
         protected sealed override bool MOActionObjectRemoveElement(ActionBlock p_action) { return BaseLoopRemoveElement(p_action); }
         protected sealed override string MOActionObjectGetParameter(ParameterProfile p_profile = null, string p_password = null)
         {
-            if (p_profile.CheckParameter(new string[] { "scriptactive" }, IndexType.noindex) == true)
+            if (p_profile.CheckParameter("scriptactive", IndexType.noindex))
                 return scriptActive.ToString();
             return BaseLoopGetParameter(p_profile, p_password);
         }

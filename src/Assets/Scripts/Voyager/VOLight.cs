@@ -1,5 +1,4 @@
 using UnityEngine;
-using Voyager.Network;
 
 namespace Voyager
 {
@@ -41,7 +40,7 @@ namespace Voyager
         {
             ObjectState objState;
 
-            if (p_action.ParmProfile.CheckParameter("componentstate") && DataUtilities.EnumParameter((p_action.GetParameter()),out objState))
+            if (p_action.ParmProfile.CheckParameter("componentstate") && DataUtilities.EnumParameter(p_action.GetParameter(), out objState))
             {
                 return SetComponentState(objState);
             }

@@ -90,9 +90,9 @@ namespace Voyager
             {
                 if (p_profile.CheckParameter("percent"))
                 {                    
-                    if (!p_profile.CheckParameter("numerator", IndexType.noindex, out string l_numiterator) && !p_profile.CheckParameter("denominator", IndexType.noindex, out string l_denominator))
+                    if (!p_profile.CheckParameter("numerator", IndexType.noindex, out string l_numerator) && !p_profile.CheckParameter("denominator", IndexType.noindex, out string l_denominator))
                     {
-                        if (Percent(l_numiterator, l_denominator, out string l_result))
+                        if (Percent(l_numerator, l_denominator, out string l_result))
                         {
                             return l_result;
                         }
@@ -117,24 +117,24 @@ namespace Voyager
 
         private string Interpolate(ParameterProfile p_profile)
         {
-            p_profile.CheckParameter("interpolation", IndexType.text, out string l_verticalHoritzontal);
+            p_profile.CheckParameter("interpolation", IndexType.text, out string l_interpolation);
             if (debugToConsole)
             {
-                Debug.Log(l_verticalHoritzontal);
+                Debug.Log(l_interpolation);
             }
 
             if (p_profile.CheckParameter("interpolation", IndexType.number, out string l_currentValue))
             {
-                if (p_profile.CheckParameter("from", IndexType.text, out string l_fromRange) && DataUtilities.StringToVector2(l_fromRange, out Vector2 l_fromMaxMAx))
+                if (p_profile.CheckParameter("from", IndexType.text, out string l_fromRange) && DataUtilities.StringToVector2(l_fromRange, out Vector2 l_from))
                 {
-                    if (p_profile.CheckParameter("to", IndexType.text, out string l_toRange) && DataUtilities.StringToVector2(l_toRange, out Vector2 l_toMaxMax))
+                    if (p_profile.CheckParameter("to", IndexType.text, out string l_toRange) && DataUtilities.StringToVector2(l_toRange, out Vector2 l_to))
                     {
-                        float l_j = l_toMaxMax.y - l_toMaxMax.x;
-                        float l_i = float.Parse(l_currentValue) - l_fromMaxMAx.x;
-                        float l_r = l_fromMaxMAx.y - l_fromMaxMAx.x;
-                        float l_tmax = l_j * l_i / l_r + l_toMaxMax.x;
+                        float l_toSpan = l_to.y - l_to.x;
+                        float l_offset = float.Parse(l_currentValue) - l_from.x;
+                        float l_fromSpan = l_from.y - l_from.x;
+                        float l_result = l_toSpan * l_offset / l_fromSpan + l_to.x;
 
-                        return l_tmax.ToString();
+                        return l_result.ToString();
                     }
                 }
             }

@@ -95,8 +95,8 @@ namespace Voyager
 			
 			if (p_action.ParmProfile.CheckParameter("speed")) {
 				// https://docs.unity3d.com/ScriptReference/Animator-speed.html
-				if (float.TryParse(p_action.GetParameter(null), out float p_speed))
-					return SetAnimatorSpeed(p_speed);
+				if (float.TryParse(p_action.GetParameter(null), out float speed))
+					return SetAnimatorSpeed(speed);
 			}
 			else 
 			

@@ -119,7 +119,7 @@ namespace Voyager
 			// directly modifying the static UnityEngine.EventSystem.EventSystem.current.pixelDragThreshold will have no effect between refreshes
 			int t_minPixelDrag = EventSystem.current.pixelDragThreshold;
 
-			EventSystem.current.pixelDragThreshold = Mathf.Max(t_minPixelDrag, (int)((float)t_minPixelDrag * Screen.dpi / 160f));
+			EventSystem.current.pixelDragThreshold = Mathf.Max(t_minPixelDrag, (int)(t_minPixelDrag * Screen.dpi / 160f));
 		}
 
 		// VOActionObject Functions:
