@@ -8,9 +8,6 @@ namespace Voyager
 {
     public class VOHierarchy : MOActionObject
     {
-        #region Structures
-        #endregion
-
         #region Attributes
         [Tooltip("VOWWWText Component reference")]
         [SerializeField]
@@ -29,9 +26,6 @@ namespace Voyager
         DataSet sourceStageDS;
         DataTable sourceDataDT;
         public VODataBase hierarchyDB;
-        #endregion
-
-        #region Public Methods
         #endregion
 
         #region Protected Methods
@@ -768,57 +762,57 @@ namespace Voyager
 
         public void ReorderHierarchy(VODataBase p_database)
         {
-            int validDataSetCount = 0;
-            bool noParentFound = true;
+            int setIndex = 0;
+            bool noPendingParent = true;
 
             List<DataSet> reorderedList = new List<DataSet>();
 
             // Loop through all datasets
-            while (validDataSetCount < p_database.SetCount)
+            while (setIndex < p_database.SetCount)
             {
-                if (p_database.Set[validDataSetCount].BaseName != "processed")
+                if (p_database.Set[setIndex].BaseName != "processed")
                 {
                     // Get hierarchy datatable
-                    int weavingNdx = p_database.Set[validDataSetCount].GetDataTableIndex("hierarchy");
+                    int hierarchyTableIndex = p_database.Set[setIndex].GetDataTableIndex("hierarchy");
 
-                    if (weavingNdx != -1)
+                    if (hierarchyTableIndex != -1)
                     {
                         // Get parent of current dataset
-                        string weaverPrntName = p_database.Set[validDataSetCount].Table[weavingNdx].InfVal(";;;;parent", "");
+                        string parentName = p_database.Set[setIndex].Table[hierarchyTableIndex].InfVal(";;;;parent", "");
 
                         // Check for existence of parent within the database
-                        int refWeaveNdx = p_database.GetDataSetIndex(weaverPrntName);
+                        int parentSetIndex = p_database.GetDataSetIndex(parentName);
 
-                        if (refWeaveNdx == -1 || p_database.Set[refWeaveNdx].BaseName == "processed")
+                        if (parentSetIndex == -1 || p_database.Set[parentSetIndex].BaseName == "processed")
                         {
                             // Copy dataset
                             DataSet ds = new DataSet();
-                            ds.SetFromJson(p_database.Set[validDataSetCount].ToJson());
+                            ds.SetFromJson(p_database.Set[setIndex].ToJson());
                             reorderedList.Add(ds);
-                            p_database.Set[validDataSetCount].SetBaseName("processed");
+                            p_database.Set[setIndex].SetBaseName("processed");
                         }
                         else
                         {
-                            noParentFound = false;
+                            noPendingParent = false;
                         }
                     }
                     else
                     {
                         // Copy root
                         DataSet ds = new DataSet();
-                        ds.SetFromJson(p_database.Set[validDataSetCount].ToJson());
+                        ds.SetFromJson(p_database.Set[setIndex].ToJson());
                         reorderedList.Add(ds);
-                        p_database.Set[validDataSetCount].SetBaseName("processed");
+                        p_database.Set[setIndex].SetBaseName("processed");
                     }
                 }
 
-                validDataSetCount++;
+                setIndex++;
 
                 // Determine if it has checked the end of the list for validity
-                if (validDataSetCount == p_database.SetCount && !noParentFound)
+                if (setIndex == p_database.SetCount && !noPendingParent)
                 {
-                    noParentFound = true;
-                    validDataSetCount = 0;
+                    noPendingParent = true;
+                    setIndex = 0;
                 }
             }
 

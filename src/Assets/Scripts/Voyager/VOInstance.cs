@@ -25,9 +25,6 @@ namespace Voyager
         ChildHierarchy childHierarchy = ChildHierarchy.Breadth;
         #endregion
 
-        #region Public Methods
-        #endregion
-
         #region Protected Methods
         protected override sealed bool MOActionObjectActivate(ActionBlock p_action)
         {
