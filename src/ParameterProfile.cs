@@ -116,18 +116,6 @@ namespace Voyager
         {
             return p_names.Any(name => CheckParameter(name));
         }
-        public bool CheckParameter(string[] p_names, IndexType p_type)
-        {
-            return p_names.Any(name => CheckParameter(name, p_type));
-        }
-        public bool CheckParameter(string[] p_names, IndexType p_type, out string p_fieldIdx)
-        {
-            p_fieldIdx = null;
-            foreach (string name in p_names)
-                if (CheckParameter(name, p_type, out p_fieldIdx))
-                    return true;
-            return false;
-        }
         public bool CheckParameter(string p_name, IndexType p_type)
         {
             string _dummy;

@@ -6,12 +6,12 @@ namespace Voyager
     public class VOButton : VOBaseInteractable
     {
         private Button button;
-        private RectTransform rectTrsf;
+        private RectTransform rectTransform;
         #region MOActionObject
         protected sealed override void BaseInteractableAwake()
         {
             button = GetComponent<Button>();
-            rectTrsf = GetComponent<RectTransform>();
+            rectTransform = GetComponent<RectTransform>();
         }
         protected sealed override void BaseInteractableStart() { OnComponentStateUpdate(componentState); }
         private bool OnComponentStateUpdate(ObjectState p_newState)
@@ -24,8 +24,8 @@ namespace Voyager
         {
             bool bParm;
             if (button != null &&
-                p_action.ParmProfile.CheckParameter(new string[] { "interactable" }) == true &&
-                bool.TryParse(p_action.GetParameter(), out bParm) == true)
+                p_action.ParmProfile.CheckParameter("interactable") &&
+                bool.TryParse(p_action.GetParameter(), out bParm))
             {
                 button.interactable = bParm;
                 return true;

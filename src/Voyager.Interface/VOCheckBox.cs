@@ -30,11 +30,11 @@ namespace Voyager
         public override void UpdateComponentState(ObjectState p_newState) { base.UpdateComponentState(p_newState); OnComponentStateUpdate(p_newState); }
         protected sealed override bool BaseInteractableActivate(ActionBlock p_action)
         {
-            if (p_action.ParmProfile.CheckParameter(new string[] { "setcheckboxgroup" }))
+            if (p_action.ParmProfile.CheckParameter("setcheckboxgroup"))
                 return SetCheckboxGroup(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "setstate" }))
+            if (p_action.ParmProfile.CheckParameter("setstate"))
                 return SetState(p_action);
-            if (p_action.ParmProfile.CheckParameter(new string[] { "toggle" }))
+            if (p_action.ParmProfile.CheckParameter("toggle"))
             {
                 Toggle();
                 return true;
@@ -45,8 +45,8 @@ namespace Voyager
         protected sealed override bool BaseInteractableSetParameter(ActionBlock p_action)
         {
             bool bParm;
-            if (p_action.ParmProfile.CheckParameter(new string[] { "interactable" }) == true &&
-                bool.TryParse(p_action.GetParameter(), out bParm) == true)
+            if (p_action.ParmProfile.CheckParameter("interactable") &&
+                bool.TryParse(p_action.GetParameter(), out bParm))
             {
                 toggle.interactable = bParm;
                 return true;
@@ -58,7 +58,7 @@ namespace Voyager
         {
             if (p_profile != null &&
                 toggle != null &&
-                p_profile.CheckParameter(new string[] { "ison" }))
+                p_profile.CheckParameter("ison"))
                 return toggle.isOn.ToString();
             return null;
         }
@@ -96,8 +96,8 @@ namespace Voyager
         }
         public void Toggle()
         {
-            actionNode.ActivateBaseName(((toggle.isOn == true) ? "<CheckboxSelected>" : "<CheckboxDeselected>"));
-            if (toggle.isOn == true)
+            actionNode.ActivateBaseName(toggle.isOn ? "<CheckboxSelected>" : "<CheckboxDeselected>");
+            if (toggle.isOn)
             {
                 if (group.Count > 0)
                 {
@@ -125,7 +125,7 @@ namespace Voyager
         private bool SetState(ActionBlock p_action)
         {
             bool parm;
-            if (bool.TryParse(p_action.GetParameter(), out parm) == true)
+            if (bool.TryParse(p_action.GetParameter(), out parm))
             {
                 SetState(parm);
                 return true;

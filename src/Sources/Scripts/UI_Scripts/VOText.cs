@@ -233,17 +233,17 @@ namespace Voyager
 
         private bool SetInputFieldParameter(ActionBlock p_action)
         {
-            bool l_isInteractible;
+            bool l_isInteractable;
 
-            if (bool.TryParse(p_action.GetParameter(), out l_isInteractible))
+            if (bool.TryParse(p_action.GetParameter(), out l_isInteractable))
             {
                 if (tmproInputField != null)
                 {
-                    tmproInputField.interactable = l_isInteractible;
+                    tmproInputField.interactable = l_isInteractable;
                 }
                 else if(inputFieldComp != null)
                 {
-                    inputFieldComp.interactable = l_isInteractible;
+                    inputFieldComp.interactable = l_isInteractable;
                 }
 
                 return true;

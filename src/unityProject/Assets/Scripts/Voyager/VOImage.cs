@@ -285,7 +285,7 @@ namespace Voyager
             float aspect = 1f;
             if (imageComp.sprite != null)
             {
-                aspect = (float)imageComp.sprite.texture.height / (float)imageComp.sprite.texture.width;
+                aspect = (float)imageComp.sprite.texture.height / imageComp.sprite.texture.width;
             }
 
             if (string.Equals(p_size, "full", System.StringComparison.OrdinalIgnoreCase))
