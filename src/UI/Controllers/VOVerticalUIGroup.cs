@@ -69,7 +69,7 @@ namespace Voyager
             childrenVisible = true;
             bool doAnimate = p_action != null ? p_action.ParmProfile.CheckParameter("animate") : false;
             SetChildrenVisibility(true);
-            UpdateUISize((GameObject)null, doAnimate);
+            UpdateUISize(null, doAnimate);
         }
 
         // Hides the children

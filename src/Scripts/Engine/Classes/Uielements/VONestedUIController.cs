@@ -214,8 +214,8 @@ namespace Voyager
             // Activate on parent instead of self
             if (upperUIControl != null)
             {
-                VOActionNode VOAN = upperUIControl.GetComponent<VOActionNode>();
-                if (VOAN != null) VOAN.ActivateBaseName("<RebuildHierarchy>");
+                VOActionNode upperActionNode = upperUIControl.GetComponent<VOActionNode>();
+                if (upperActionNode != null) upperActionNode.ActivateBaseName("<RebuildHierarchy>");
             }
             else // Root NestedUIController, need to manually update bullets hierarchy
             {
@@ -241,21 +241,21 @@ namespace Voyager
             if (footer != null) footer.transform.SetAsLastSibling();
             nestedChild.Clear();
             if (contentRoot == null) return;
-            VONestedUIController VONUIC = null;
+            VONestedUIController childController = null;
             VONestedUIController prevControl = null;
             for (int index = 0; index < contentRoot.childCount; index++)
             {
                 Transform child = contentRoot.GetChild(index);
                 if (child.gameObject.activeSelf)
                 {
-                    VONUIC = child.GetComponent<VONestedUIController>();
-                    if (VONUIC != null)
+                    childController = child.GetComponent<VONestedUIController>();
+                    if (childController != null)
                     {
-                        if (VONUIC.componentState == ObjectState.Enabled)
+                        if (childController.componentState == ObjectState.Enabled)
                         {
-                            VONUIC.nextSiblingControl = null;
-                            if (prevControl != null) prevControl.nextSiblingControl = VONUIC;
-                            prevControl = VONUIC;
+                            childController.nextSiblingControl = null;
+                            if (prevControl != null) prevControl.nextSiblingControl = childController;
+                            prevControl = childController;
                             nestedChild.Add(new ChildData(child.gameObject));
                         }
                     }
@@ -337,10 +337,10 @@ namespace Voyager
             subHeight = height + offset;
             if (debugToConsole) DebugActionObject("height (" + height + ") + delimiter offset (" + offset + ") = " + subHeight);
             height = subHeight;
-            VONestedUIController p_VONUIC = p_limit.GetComponent<VONestedUIController>();
-            if (p_VONUIC != null)
+            VONestedUIController limitController = p_limit.GetComponent<VONestedUIController>();
+            if (limitController != null)
             {
-                offset = -p_VONUIC.targetUIPosition.y + p_VONUIC.targetUISize.y;
+                offset = -limitController.targetUIPosition.y + limitController.targetUISize.y;
                 subHeight = height + offset;
                 if (debugToConsole) DebugActionObject("height (" + height + ") + delimiter height (" + offset + ") = " + subHeight);
                 height = subHeight;
@@ -471,10 +471,10 @@ namespace Voyager
             }
             if (screen != null)
             {
-                VOActionNode VOAN = screen.gameObject.GetComponent<VOActionNode>();
+                VOActionNode screenActionNode = screen.gameObject.GetComponent<VOActionNode>();
                 TotalYOffset = 0.0F;
                 ExpandHierarchyUp(gameObject.name);
-                if (VOAN != null) VOAN.ActivateBaseName("<FocusScreen>");
+                if (screenActionNode != null) screenActionNode.ActivateBaseName("<FocusScreen>");
                 StartCoroutine(screen.FocusScrollPosition(TotalYOffset));
             }
             return true;
@@ -484,8 +484,8 @@ namespace Voyager
             TotalYOffset += rect.anchoredPosition.y;
             if (upperUIControl != null)
             {
-                VOActionNode VOAN = upperUIControl.gameObject.GetComponent<VOActionNode>();
-                if (VOAN != null) VOAN.ActivateBaseName("<ShowChildren>");
+                VOActionNode upperActionNode = upperUIControl.gameObject.GetComponent<VOActionNode>();
+                if (upperActionNode != null) upperActionNode.ActivateBaseName("<ShowChildren>");
                 upperUIControl.ExpandHierarchyUp(gameObject.name);
             }
         }
