@@ -110,24 +110,24 @@ namespace Voyager.Network
 
             for (int i = 0; i < imgs.TableCount; i++)
             {
-                DataTable row = imgs.Table[i];
+                DataTable imageTable = imgs.Table[i];
 
-                if (row.Row.Count == 0)
+                if (imageTable.Row.Count == 0)
                     continue;
 
-                string imgID = row.Row[0].invID;
+                string imgID = imageTable.Row[0].invID;
 
-                int Index = row.CheckKey(";;;;url", "");
-                string imgURL = (Index != -1) ? row.Row[Index].infVal : string.Empty;
+                int index = imageTable.CheckKey(";;;;url", "");
+                string imgURL = (index != -1) ? imageTable.Row[index].infVal : string.Empty;
 
-                Index = row.CheckKey(";;;;name", "");
-                string imgNme = (Index != -1) ? row.Row[Index].infVal : string.Empty;
+                index = imageTable.CheckKey(";;;;name", "");
+                string imgName = (index != -1) ? imageTable.Row[index].infVal : string.Empty;
 
-                Index = row.CheckKey(";;;;version", "");
-                if (Index != -1)
+                index = imageTable.CheckKey(";;;;version", "");
+                if (index != -1)
                 {
-                    string imgVer = row.Row[Index].infVal;
-                    DebugActionObject("Texture: " + imgID + "\nFile: " + imgNme + "\nUrl: " + imgURL + "\nVersion: " + imgVer);
+                    string imgVer = imageTable.Row[index].infVal;
+                    DebugActionObject("Texture: " + imgID + "\nFile: " + imgName + "\nUrl: " + imgURL + "\nVersion: " + imgVer);
 
                     // Get the cached image with the same ID
                     texturesIndex = cachedImages.GetDataTableIndex(imgID, false);
@@ -136,25 +136,25 @@ namespace Voyager.Network
                         // Get Cached Version
                         DataTable cachedImageDT = cachedImages.Table[texturesIndex];
 
-                        Index = cachedImageDT.CheckKey(";;;;version", "");
-                        if (Index != -1)
+                        index = cachedImageDT.CheckKey(";;;;version", "");
+                        if (index != -1)
                         {
-                            string cachedVer = cachedImageDT.Row[Index].infVal;
+                            string cachedVer = cachedImageDT.Row[index].infVal;
                             int cVersion, mVersion;
                             if (int.TryParse(cachedVer, out cVersion) && int.TryParse(imgVer, out mVersion))
                             {
                                 if (cVersion == mVersion)
                                 {
                                     // Check URL - If different, download again
-                                    Index = cachedImageDT.CheckKey(";;;;url", "");
-                                    if (Index != -1)
+                                    index = cachedImageDT.CheckKey(";;;;url", "");
+                                    if (index != -1)
                                     {
-                                        string lastURL = cachedImageDT.Row[Index].infVal;
+                                        string lastURL = cachedImageDT.Row[index].infVal;
                                         if( string.Equals(imgURL, lastURL, System.StringComparison.OrdinalIgnoreCase) )
                                         {
                                             string filePath;
                                             // Check if the texture really exists in the cache
-                                            if (BaseAction.FileExists(imgNme, out filePath))
+                                            if (BaseAction.FileExists(imgName, out filePath))
                                             {
                                                 DebugActionObject("Texture file found in cache: " + filePath);
                                                 // Activate Element Iteration
@@ -181,16 +181,16 @@ namespace Voyager.Network
                             DebugActionObject("Texture is cached but has no Version parameter: " + imgID);
                         }
 
-                        // Delete old row, since it must have been changed
+                        // Delete old table, since it must have been changed
                         cachedImageDT.Row.Clear();
-                        cachedImageDT.PasteAllRows(row);
+                        cachedImageDT.PasteAllRows(imageTable);
                     }
                     else
                     {
                         // The cached texture is new
                         DebugActionObject("Texture is not in cached textures Database: " + imgID);
 
-                        cachedImages.PasteDataTable(row);
+                        cachedImages.PasteDataTable(imageTable);
                     }
                 }
                 else
@@ -201,7 +201,7 @@ namespace Voyager.Network
                 if (!string.IsNullOrEmpty(imgURL))
                 {
                     //Download Textures
-                    yield return StartCoroutine(DownloadTexture(imgURL, imgNme));
+                    yield return StartCoroutine(DownloadTexture(imgURL, imgName));
                 }
 
                 // Activate Element Iteration

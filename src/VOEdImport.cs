@@ -79,7 +79,7 @@ namespace Voyager
 
 				if (!string.IsNullOrEmpty(data))
 				{
-					StartCoroutine("ProccessProfileData");
+					StartCoroutine("ProcessProfileData");
 
 					eventData.eventParameter = "success";
 					eventData.eventObs = "Editor Profile imported from (" + fullpath + ").<br>Please wait for modules creation.";
@@ -103,7 +103,7 @@ namespace Voyager
 			return output;
 		}
 
-		IEnumerator ProccessProfileData()
+		IEnumerator ProcessProfileData()
 		{
 
 			data = data.Replace("\r\n", "&").Replace("\n", "&");
@@ -239,40 +239,40 @@ namespace Voyager
 
 		IEnumerator WaitforStageManager()
 		{
-			// masure the time waiting for the stage manager to load
-			float count = 0;
-			string stgman = "stgman_" + profileID;
+			// measure the time waiting for the stage manager to load
+			float waited = 0;
+			string stageManagerName = "stgman_" + profileID;
 
 			// search for the stage manager
 			stageMan = null;
-			while (count < 5.0f)
+			while (waited < 5.0f)
 			{
-				stageMan = GameObject.Find(stgman);
+				stageMan = GameObject.Find(stageManagerName);
 				if (stageMan != null)
 				{
 					break;
 				}
 
-				count += Time.deltaTime;
+				waited += Time.deltaTime;
 				yield return null;
 			}
 
 			//verify stage manager
 			if (stageMan == null)
 			{
-				Debug.Log("Stage Manager not found: " + stgman);
+				Debug.Log("Stage Manager not found: " + stageManagerName);
 			}
 			else
 			{
 				stgManActionComp = stageMan.GetComponent<VOActionNode>();
 				if (stgManActionComp == null)
 				{
-					Debug.Log("Stage Manager VOActionNode not found: " + stgman);
+					Debug.Log("Stage Manager VOActionNode not found: " + stageManagerName);
 				}
 				else
 				{
 					stgManActionComp.ActivateNode(1);
-					Debug.Log("Created: " + stgman);
+					Debug.Log("Created: " + stageManagerName);
 				}
 			}
 		}
@@ -309,34 +309,34 @@ namespace Voyager
 		// [Content_Root/SceneMan_Header/Scene Panel/ModuleGroup ID InputField]
 		IEnumerator WaitforGroupManager()
 		{
-			// masure the time waiting for the group manager to load
-			float count = 0;
-			string modGrp = "modgrp_" + groupID;
+			// measure the time waiting for the group manager to load
+			float waited = 0;
+			string groupManagerName = "modgrp_" + groupID;
 			// search for the group manager
 			groupMan = null;
-			while (count < 5.0f)
+			while (waited < 5.0f)
 			{
-				groupMan = GameObject.Find(modGrp);
+				groupMan = GameObject.Find(groupManagerName);
 				if (groupMan != null)
 				{
 					break;
 				}
 
-				count += Time.deltaTime;
+				waited += Time.deltaTime;
 				yield return null;
 			}
 
 			//verify group manager
 			if (groupMan == null)
 			{
-				Debug.Log("Group Manager not found: " + modGrp);
+				Debug.Log("Group Manager not found: " + groupManagerName);
 			}
 			else
 			{
 				groupManActionComp = groupMan.GetComponent<VOActionNode>();
 				if (groupManActionComp == null)
 				{
-					Debug.Log("Group Manager VOActionNode not found: " + modGrp);
+					Debug.Log("Group Manager VOActionNode not found: " + groupManagerName);
 				}
 				else
 				{
@@ -396,35 +396,35 @@ namespace Voyager
 		//[Content_Root/GroupMan_Header/Scene Panel/IDs Group/UniqueID InputField]
 		IEnumerator WaitforModuleManager()
 		{
-			// masure the time waiting for the module manager to load
-			float count = 0;
-			string modMan = "modman_" + moduleID;
+			// measure the time waiting for the module manager to load
+			float waited = 0;
+			string moduleManagerName = "modman_" + moduleID;
 
 			// search for the module manager
 			moduleMan = null;
-			while (count < 5.0f)
+			while (waited < 5.0f)
 			{
-				moduleMan = GameObject.Find(modMan);
+				moduleMan = GameObject.Find(moduleManagerName);
 				if (moduleMan != null)
 				{
 					break;
 				}
 
-				count += Time.deltaTime;
+				waited += Time.deltaTime;
 				yield return null;
 			}
 
 			//verify module manager
 			if (moduleMan == null)
 			{
-				Debug.Log("Module Manager not found: " + modMan);
+				Debug.Log("Module Manager not found: " + moduleManagerName);
 			}
 			else
 			{
 				moduleManActionComp = moduleMan.GetComponent<VOActionNode>();
 				if (moduleManActionComp == null)
 				{
-					Debug.Log("Group Manager VOActionNode not found: " + modMan);
+					Debug.Log("Group Manager VOActionNode not found: " + moduleManagerName);
 				}
 				else
 				{
@@ -437,25 +437,25 @@ namespace Voyager
 
 		void SetModuleHeader(int p_index)
 		{
-			GameObject tmpltObj = GameObject.Find(moduleMan.name + moduleTemplateInputfieldPath);
-			if (tmpltObj == null)
+			GameObject templateObj = GameObject.Find(moduleMan.name + moduleTemplateInputfieldPath);
+			if (templateObj == null)
 			{
 				Debug.Log("Module: " + moduleID + "\nModule Template Inputfield not found at (" + moduleMan.name + moduleTemplateInputfieldPath + ")");
 				return;
 			}
-			GameObject prntObj = GameObject.Find(moduleMan.name + moduleParentInputfieldPath);
-			if (prntObj == null)
+			GameObject parentObj = GameObject.Find(moduleMan.name + moduleParentInputfieldPath);
+			if (parentObj == null)
 			{
 				Debug.Log("Module: " + moduleID + "\nModule Parent Inputfield not found at (" + moduleMan.name + moduleParentInputfieldPath + ")");
 				return;
 			}
 			string loadmode = field[p_index + 3];
 			string parentName = field[p_index + 4];
-			VOText txtComp = tmpltObj.GetComponent<VOText>();
+			VOText txtComp = templateObj.GetComponent<VOText>();
 			if (txtComp != null)
 			{
 				txtComp.SetTextValue.Invoke(loadmode);
-				txtComp = prntObj.GetComponent<VOText>();
+				txtComp = parentObj.GetComponent<VOText>();
 				if (txtComp != null)
 				{
 					txtComp.SetTextValue.Invoke(parentName);
@@ -555,12 +555,12 @@ namespace Voyager
 		{
 			// constructs the name of the object
 			string attMan = moduleID + "_" + p_invID + "_" + p_infID;
-			// masure the time waiting for the attribute manager to load
-			float count = 0;
+			// measure the time waiting for the attribute manager to load
+			float waited = 0;
 
 			// search for the attribute manager
 			attributeMan = null;
-			while (count < 5.0f)
+			while (waited < 5.0f)
 			{
 				attributeMan = GameObject.Find(attMan);
 				if (attributeMan != null)
@@ -568,7 +568,7 @@ namespace Voyager
 					break;
 				}
 
-				count += Time.deltaTime;
+				waited += Time.deltaTime;
 				yield return null;
 			}
 
