@@ -78,7 +78,7 @@ namespace Voyager
         var objCamera = GameObject.FindGameObjectWithTag(cameraTag);
         if (objCamera == null) return;
 
-        canvas.worldCamera = canvas.worldCamera = objCamera.GetComponent<Camera>();
+        canvas.worldCamera = objCamera.GetComponent<Camera>();
 
         // update the distance for this canvas in relation to the camera
         canvas.planeDistance = distance;
